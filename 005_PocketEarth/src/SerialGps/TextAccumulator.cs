@@ -1,0 +1,49 @@
+using System;
+using System.Text;
+using System.Collections;
+
+namespace PocketEarth.SerialGps
+{
+	public class TextAccumulator
+	{
+        ArrayList lines = new ArrayList();
+		
+		public TextAccumulator()
+		{
+		}
+
+		/// <summary>
+		/// Splits on CR (0x0d) and also skips the byte after each CR, taking it as the LF of a CR
+		/// LF pair.
+		/// </summary>
+		public void AccumulateBytes(byte[] bytes, uint count)
+		{
+			int start = 0;
+			for(int index = 0; index < count; index ++)
+			{
+				if(bytes[index] == 0x0d)
+				{
+					int length = index - start;
+					index ++;
+					string line = System.Text.Encoding.UTF8.GetString(bytes, start, length);
+					lines.Add(line);
+					start = index+1;
+				}
+			}
+		}
+
+        /// <summary>
+        /// Returns lines oldest first, or null when none are queued.
+        /// </summary>
+        public String ReadLine()
+        {
+            if (lines.Count == 0)
+            {
+                return null;
+            }
+            string line = (string)lines[0];
+            lines.RemoveAt(0);
+            return line;
+        }
+	}
+}
