@@ -204,6 +204,8 @@ public class DeltaLockConfig : System.Windows.Forms.Form
 		this.Controls.Add(this.btnReset);
 		this.Controls.Add(this.label3);
 		this.Controls.Add(this.label1);
+		this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
+		this.KeyPreview = true;
 		this.MaximizeBox = false;
 		this.MinimizeBox = false;
 		this.Text = "DeltaLockConfig";
