@@ -358,6 +358,10 @@ namespace SolriLia.PocketPicture
             // The source rows pointer parameter is ignored. Reading is based on Scan0 with
             // absolute y, because the kernel needs rows above and below.
             pSourceRow = (byte*)(sourceBmpData.Scan0.ToPointer());
+            if (xstart > xend)
+            {
+                return;
+            }
 
             // I need separate arrays for each component, as it is needed
             // for precise computing of result color
@@ -445,8 +449,8 @@ namespace SolriLia.PocketPicture
                 int aG = (int)(SG / S2);
                 int aB = (int)(SB / S2);
 
-                *pTarget = ColorBgra.FromRgba(Utility.ClampToByte(aB), Utility.ClampToByte(aG),
-                    Utility.ClampToByte(aR), Utility.ClampToByte(aa));
+                *pTarget = ColorBgra.FromRgba(Utility.ClampToByte(aR), Utility.ClampToByte(aG),
+                    Utility.ClampToByte(aB), Utility.ClampToByte(aa));
             }
             ++pTarget;
 
@@ -542,8 +546,8 @@ namespace SolriLia.PocketPicture
                     int aB = (int)(SB / S2);
 
 
-                    *pTarget = ColorBgra.FromRgba(Utility.ClampToByte(aB), Utility.ClampToByte(aG),
-                        Utility.ClampToByte(aR), Utility.ClampToByte(aa));
+                    *pTarget = ColorBgra.FromRgba(Utility.ClampToByte(aR), Utility.ClampToByte(aG),
+                        Utility.ClampToByte(aB), Utility.ClampToByte(aa));
                 }
                 ++pTarget;
             }
