@@ -252,6 +252,12 @@ namespace SolriLia.PocketPicture
             ParentName = "Selection2";
             Hint = "Rotate selection left\r\n(counterclockwise)";
         }
+
+        public override void DoAction()
+        {
+            Form.SelectionTool.RotateFlipSelection(RotateFlipType.Rotate270FlipNone);
+            base.DoAction();
+        }
     }
     internal class RotateRightAction : Action
     {
@@ -261,6 +267,12 @@ namespace SolriLia.PocketPicture
             ImageName = "RotateRightAction";
             ParentName = "Selection2";
             Hint = "Rotate selection right\r\n(clockwise)";
+        }
+
+        public override void DoAction()
+        {
+            Form.SelectionTool.RotateFlipSelection(RotateFlipType.Rotate90FlipNone);
+            base.DoAction();
         }
     }
     internal class FlipHorizontalAction : Action
@@ -272,6 +284,12 @@ namespace SolriLia.PocketPicture
             ParentName = "Selection2";
             Hint = "Flip selection horizontally";
         }
+
+        public override void DoAction()
+        {
+            Form.SelectionTool.RotateFlipSelection(RotateFlipType.RotateNoneFlipX);
+            base.DoAction();
+        }
     }
     internal class FlipVerticalAction : Action
     {
@@ -281,6 +299,12 @@ namespace SolriLia.PocketPicture
             ImageName = "FlipVerticallyAction";
             ParentName = "Selection2";
             Hint = "Flip selection vertically";
+        }
+
+        public override void DoAction()
+        {
+            Form.SelectionTool.RotateFlipSelection(RotateFlipType.RotateNoneFlipY);
+            base.DoAction();
         }
     }
 }

@@ -520,7 +520,6 @@ namespace SolriLia.PocketPicture
             luminanceControl.Height = button.Height;
             luminanceControl.Width = hueSaturationControl.Width - button.Width;
 
-            luminanceControl.Orientation = Orientation.Vertical;
             return new Size(hueSaturationControl.Width, hueSaturationControl.Height + button.Height);
         }
 

@@ -15,7 +15,7 @@ namespace SolriLia.PocketPicture
         private Color selectedColor = Color.White;
         private int selectedHue;
         private int selectedSaturation;
-        private byte selectedValue;
+        private byte selectedValue = 255;
         private int maxWidth;
         private int maxHeight;
         /// <summary>
@@ -125,6 +125,8 @@ namespace SolriLia.PocketPicture
                 // divisor zero, and painting and hit-testing divide by it.
                 this.divSaturation = (byte)((maxValue + 1) / this.maxHeight);
                 this.divHue = 360 / this.maxWidth;
+                // One row for each step of the saturation loop in RenderBitmap: 116 at 96 dpi.
+                this.maxHeight = maxValue / this.divSaturation + 1;
             }
             else
             {
@@ -138,6 +140,7 @@ namespace SolriLia.PocketPicture
 
                 this.divSaturation = (byte)((maxValue + 1) / this.maxWidth);
                 this.divHue = 360 / this.maxHeight;
+                this.maxWidth = maxValue / this.divSaturation + 1;
             }
 
             this.Width = this.maxWidth;

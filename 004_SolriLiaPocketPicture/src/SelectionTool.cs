@@ -209,11 +209,12 @@ namespace SolriLia.PocketPicture
 			gr1.Dispose();
 			
 			ImageAttributes attrs = new ImageAttributes();
+			Bitmap drawn = selection;
 			// With the option on, pixels of the current palette color are left out and the picture
-			// shows through.
+			// shows through. They are made transparent in a copy, as libgdiplus ignores colour keys.
 			if (this.Form.CurrentColorIsTransparentColorForSelection)
-				attrs.SetColorKey(this.Form.PaletteSelectedColor, this.Form.PaletteSelectedColor);
-			gr.DrawImage(selection,
+				(drawn = new Bitmap(selection)).MakeTransparent(this.Form.PaletteSelectedColor);
+			gr.DrawImage(drawn,
 						newRect,
 						0, 0, selection.Width, selection.Height,
 						GraphicsUnit.Pixel,
@@ -268,10 +269,11 @@ namespace SolriLia.PocketPicture
 			gr1.Dispose();
 			
 			ImageAttributes attrs = new ImageAttributes();
+			Bitmap drawn = selection;
 			if (this.Form.CurrentColorIsTransparentColorForSelection)
-				attrs.SetColorKey(this.Form.PaletteSelectedColor, this.Form.PaletteSelectedColor);
+				(drawn = new Bitmap(selection)).MakeTransparent(this.Form.PaletteSelectedColor);
 			// The selection image is stretched into the new rectangle.
-			gr.DrawImage(selection,
+			gr.DrawImage(drawn,
 						newRect,
 						0, 0, selection.Width, selection.Height,
 						GraphicsUnit.Pixel,
@@ -430,6 +432,47 @@ namespace SolriLia.PocketPicture
 			return (state != StateType.NoSelection);
 		}
 		
+		/// <summary>
+		/// Rotates or flips the selection in place, keeping its top-left corner: a rotation of a
+		/// non-square selection swaps its width and height. The change is one undo step.
+		/// </summary>
+		public void RotateFlipSelection(RotateFlipType type)
+		{
+			if (Form.Mode != this || state == StateType.NoSelection || state == StateType.HasFirstPoint)
+			{
+				System.Windows.Forms.MessageBox.Show("At first you must select an area");
+				return;
+			}
+			// A pending resize is snapshotted first, as for the other selection actions.
+			State = StateType.MoveSelection;
+			Rectangle rect = this.Form.BitmapZoomer.SelectionRect;
+			Graphics gr = Graphics.FromImage(this.Form.BitmapZoomer.Bitmap);
+			ClearSelection(gr);
+			gr.Dispose();
+
+			// libgdiplus frees the pixels of a bitmap that has been drawn on twice when it rotates
+			// it, so a fresh copy of the pixels is turned instead.
+			Rectangle all = new Rectangle(0, 0, selection.Width, selection.Height);
+			Bitmap turned = new Bitmap(selection.Width, selection.Height, selection.PixelFormat);
+			BitmapData from = selection.LockBits(all, ImageLockMode.ReadOnly, selection.PixelFormat);
+			BitmapData to = turned.LockBits(all, ImageLockMode.WriteOnly, selection.PixelFormat);
+			byte[] pixels = new byte[from.Stride * from.Height];
+			System.Runtime.InteropServices.Marshal.Copy(from.Scan0, pixels, 0, pixels.Length);
+			System.Runtime.InteropServices.Marshal.Copy(pixels, 0, to.Scan0, pixels.Length);
+			selection.UnlockBits(from);
+			turned.UnlockBits(to);
+			turned.RotateFlip(type);
+			selection.Dispose();
+			selection = turned;
+
+			// Drawn back as a copy, since the old place is already cleared.
+			this.Form.BitmapZoomer.SelectionRect = new Rectangle(rect.X, rect.Y, selection.Width, selection.Height);
+			state = StateType.CopySelection;
+			CopyOrMoveSelection(rect.X, rect.Y);
+			this.Form.BitmapZoomer.InvalidateBitmap(rect.X, rect.Y, rect.Width, rect.Height, true);
+			Form.PushToUndo();
+		}
+
 		public void SelectAll()
 		{
 			Form.BitmapZoomer.SelectionRect = new Rectangle(0, 0, Form.BitmapZoomer.Bitmap.Width, Form.BitmapZoomer.Bitmap.Height);

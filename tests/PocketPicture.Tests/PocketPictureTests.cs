@@ -14,7 +14,7 @@ public class PocketPictureTests
     const string SettingsKey = @"Software\PocketPicture";
 
     /// <summary>The main window as Program.Main builds it, shown, with the settings of a first start.</summary>
-    static PocketPictureForm Open()
+    internal static PocketPictureForm Open()
     {
         Registry.CurrentUser.DeleteSubKeyTree(SettingsKey, false);
         PocketPictureForm form = new PocketPictureForm();
@@ -22,19 +22,19 @@ public class PocketPictureTests
         return form;
     }
 
-    static void Raise(Control control, string name, EventArgs e)
+    internal static void Raise(Control control, string name, EventArgs e)
     {
         control.GetType().GetMethod("On" + name, BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { e.GetType() }, null)
             .Invoke(control, new object[] { e });
     }
 
-    static void Mouse(Control control, string name, int x, int y)
+    internal static void Mouse(Control control, string name, int x, int y)
     {
         Raise(control, name, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
     }
 
     /// <summary>A stylus stroke on the picture view through the given view points.</summary>
-    static void Stroke(PocketPictureForm form, params int[] xy)
+    internal static void Stroke(PocketPictureForm form, params int[] xy)
     {
         Mouse(form.BitmapZoomer, "MouseDown", xy[0], xy[1]);
         for (int i = 2; i < xy.Length; i += 2)
@@ -43,13 +43,13 @@ public class PocketPictureTests
     }
 
     /// <summary>A tap on the action's button, as a person does it: press (hint), then click.</summary>
-    static void Tap(Action action)
+    internal static void Tap(Action action)
     {
         Mouse(action.Element, "MouseDown", 1, 1);
         Raise(action.Element, "Click", EventArgs.Empty);
     }
 
-    static T Find<T>(PocketPictureForm form, string menu) where T : Action
+    internal static T Find<T>(PocketPictureForm form, string menu) where T : Action
     {
         foreach (Action action in form.FindToolMenu(menu).Actions)
             if (action is T)
@@ -57,7 +57,7 @@ public class PocketPictureTests
         return null;
     }
 
-    static Color Pixel(PocketPictureForm form, int x, int y)
+    internal static Color Pixel(PocketPictureForm form, int x, int y)
     {
         return form.BitmapZoomer.Bitmap.GetPixel(x, y);
     }
