@@ -436,25 +436,6 @@ int reg_delete_key(uint32_t root, const char *path)
     return unlock(found ? ERROR_SUCCESS : ERROR_FILE_NOT_FOUND);
 }
 
-int reg_delete_value(uint32_t handle, const char *name)
-{
-    const char *path = root_name(handle);
-    struct key *k;
-    struct value *v;
-    if (path == NULL)
-        return ERROR_INVALID_HANDLE;
-    lock();
-    k = find_key(path, 0);
-    v = k ? find_value(k, name ? name : "", 0) : NULL;
-    if (v == NULL)
-        return unlock(ERROR_FILE_NOT_FOUND);
-    free(v->name);
-    free(v->data);
-    *v = k->values[--k->count];
-    save();
-    return unlock(ERROR_SUCCESS);
-}
-
 int reg_query(uint32_t handle, const char *name, uint32_t *type, uint8_t *data, uint32_t *length)
 {
     const char *path = root_name(handle);

@@ -16,7 +16,7 @@
 #define ERROR_INVALID_HANDLE 6
 #define ERROR_MORE_DATA 234
 
-/* The folder of the phone's state; path of a file in it (static buffer per call site). */
+/* The path of a file in the folder of the phone's state, written into buf. */
 const char *device_path(const char *name, char *buf, int size);
 /* Appends one line to device.log. */
 void device_log(const char *fmt, ...);
@@ -28,7 +28,6 @@ void device_state(const char *name, const char *text);
 int reg_open(uint32_t root, const char *path, int create, uint32_t *handle, int *created);
 int reg_close(uint32_t handle);
 int reg_delete_key(uint32_t root, const char *path);
-int reg_delete_value(uint32_t handle, const char *name);
 int reg_query(uint32_t handle, const char *name, uint32_t *type, uint8_t *data, uint32_t *length);
 int reg_set(uint32_t handle, const char *name, uint32_t type, const uint8_t *data, uint32_t length);
 

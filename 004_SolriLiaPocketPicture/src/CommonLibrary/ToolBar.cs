@@ -288,14 +288,6 @@ namespace SolriLia.CommonLibrary
                 }
             }
         }
-
-        /// <summary>
-        /// True while a drop-down is open.
-        /// </summary>
-        public static bool DropDownOpen
-        {
-            get { return openDropDown != null; }
-        }
     }
 
     /// <summary>
