@@ -275,6 +275,46 @@ public class PocketPictureTests
     }
 
     [Fact]
+    public void AnExceptionEscapingTheMainWindowOpensTheRecoveryWindow()
+    {
+        Registry.CurrentUser.DeleteSubKeyTree(SettingsKey, false);
+        Program.MainForm = null;
+        System.Threading.Thread main = new System.Threading.Thread(delegate()
+        {
+            typeof(Program).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        });
+        main.Start();
+        RecoveryForm recovery = null;
+        bool thrown = false;
+        for (int i = 0; i < 400 && recovery == null; i++)
+        {
+            System.Threading.Thread.Sleep(50);
+            PocketPictureForm form = Program.MainForm;
+            if (form != null && form.IsHandleCreated && !thrown)
+            {
+                // an event handler of the main window fails (a timer's, on the window's thread)
+                thrown = true;
+                form.BeginInvoke(new MethodInvoker(delegate
+                {
+                    Timer timer = new Timer();
+                    timer.Interval = 10;
+                    timer.Tick += delegate { timer.Stop(); throw new InvalidOperationException("tool failed"); };
+                    timer.Start();
+                }));
+            }
+            foreach (Form open in Application.OpenForms)
+                if (open is RecoveryForm)
+                    recovery = (RecoveryForm)open;
+        }
+        Assert.NotNull(recovery);
+        Assert.Equal("tool failed", Program.UnhandledException.Message);
+        recovery.BeginInvoke(new MethodInvoker(recovery.Close));
+        Assert.True(main.Join(10000));
+        Program.MainForm = null;
+        Program.UnhandledException = null;
+    }
+
+    [Fact]
     public void ColorBgraKeepsGdiChannelOrderAndBlendsByPercent()
     {
         Bitmap bitmap = new Bitmap(1, 1, ColorBgra.PixelFormat);
