@@ -10,7 +10,7 @@ public class BluePowerTests
     /// <summary>BluePower's hidden form as Main starts it, with its 5 s timer ticked by the test.</summary>
     class Hidden : frmTemp
     {
-        public void Activate() { OnActivated(EventArgs.Empty); }
+        public void RaiseActivated() { OnActivated(EventArgs.Empty); }
         public void Tick()
         {
             typeof(frmTemp).GetMethod("tmrCheckAC_Tick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(this, new object[] { this, EventArgs.Empty });
@@ -75,7 +75,7 @@ public class BluePowerTests
         using (Phone phone = Start("on", "connectable", -1, 0))
         {
             Hidden form = Show();
-            form.Activate();
+            form.RaiseActivated();
             Assert.False(form.Visible);
             Assert.Equal(0, Registry.CurrentUser.OpenSubKey(@"Software\BluePower").GetValue("SetDiscoverable"));
             form.Tick();
