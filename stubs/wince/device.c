@@ -436,16 +436,21 @@ int reg_delete_key(uint32_t root, const char *path)
     return unlock(found ? ERROR_SUCCESS : ERROR_FILE_NOT_FOUND);
 }
 
+/* Locks the registry and finds (or, with create, makes) a value of the key a valid handle names. */
+static struct value *locked_value(uint32_t handle, const char *name, int create)
+{
+    struct key *k;
+    lock();
+    k = find_key(root_name(handle), create);
+    return k ? find_value(k, name ? name : "", create) : NULL;
+}
+
 int reg_query(uint32_t handle, const char *name, uint32_t *type, uint8_t *data, uint32_t *length)
 {
-    const char *path = root_name(handle);
-    struct key *k;
     struct value *v;
-    if (path == NULL)
+    if (root_name(handle) == NULL)
         return ERROR_INVALID_HANDLE;
-    lock();
-    k = find_key(path, 0);
-    v = k ? find_value(k, name ? name : "", 0) : NULL;
+    v = locked_value(handle, name, 0);
     if (v == NULL)
         return unlock(ERROR_FILE_NOT_FOUND);
     if (type != NULL)
@@ -464,14 +469,10 @@ int reg_query(uint32_t handle, const char *name, uint32_t *type, uint8_t *data, 
 
 int reg_set(uint32_t handle, const char *name, uint32_t type, const uint8_t *data, uint32_t length)
 {
-    const char *path = root_name(handle);
-    struct key *k;
     struct value *v;
-    if (path == NULL)
+    if (root_name(handle) == NULL)
         return ERROR_INVALID_HANDLE;
-    lock();
-    k = find_key(path, 1);
-    v = find_value(k, name ? name : "", 1);
+    v = locked_value(handle, name, 1);
     free(v->data);
     v->type = type;
     v->length = length;
