@@ -195,7 +195,7 @@ namespace PocketEarth
 
 			if (!m.Success)
 			{
-				Match m2 = RegExMatch(reply, "HandleFailedDirections({error})");
+				Match m2 = RegExMatch(reply, @"HandleFailedDirections\({error}\)");
 
 				MessageBox.Show(m2.Success ? m2.Groups["error"].Value : "Could not get directions from the server.");
 				return null;

@@ -130,6 +130,7 @@ namespace PocketEarth
 			// Remembered in the static field so the next FormAddress opens with this text; Cancel
 			// skips this, so a cancelled entry is not remembered.
 			m_lastAddress = m_pushPin.Address = txtAddress.Text;
+			this.DialogResult = DialogResult.OK;
 			Close();
 		}
 

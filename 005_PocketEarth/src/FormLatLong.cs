@@ -95,6 +95,7 @@ namespace PocketEarth
 
 		private void menuDone_Click(object sender, System.EventArgs e)
 		{
+			this.DialogResult = DialogResult.OK;
 			this.Close();
 		}
 

@@ -79,6 +79,7 @@ namespace PocketEarth
 		private System.Windows.Forms.MenuItem menuGetWrittenReverseDirections;
 		#endregion
 
+		[StructLayout(LayoutKind.Sequential)]
 		private class ProcessInfo
 		{
 			public IntPtr hProcess = IntPtr.Zero;
@@ -99,7 +100,7 @@ namespace PocketEarth
 		private static extern bool CloseHandle(IntPtr hObject);
 
 		[DllImport("coredll.dll")]
-		static extern bool SHGetSpecialFolderPath(IntPtr hwndOwner, System.Text.StringBuilder lpszPath, int nFolder, bool fCreate);
+		internal static extern bool SHGetSpecialFolderPath(IntPtr hwndOwner, System.Text.StringBuilder lpszPath, int nFolder, bool fCreate);
 
 
 		private static int s_osVersion = 0;
@@ -153,7 +154,7 @@ namespace PocketEarth
 			}
 
 			// Initialize the map
-			map = new Map(Size.Width, Size.Height, 47.639611, -122.127204, 11, MapStyle.Road, this);
+			map = new Map(ClientSize.Width, ClientSize.Height, 47.639611, -122.127204, 11, MapStyle.Road, this);
 			// Saved settings are loaded before the geo: argument is applied, so a position passed
 			// on the command line overrides the stored one.
 			map.LoadFromRegistry();
@@ -1148,9 +1149,8 @@ namespace PocketEarth
 				m_mapAgent = null;
 			}
 			Logger.Close();
-			// Application.Exit is called from inside Closing to end the message loop, and with it
-			// any other forms.
-			Application.Exit();
+			// Closing this main form ends the message loop; Application.Exit here would raise
+			// Closing again.
 		}
 
 		private void menuDrivingDirections_Popup(object sender, System.EventArgs e)
@@ -1212,7 +1212,7 @@ namespace PocketEarth
 		{
 			Control control = (Control)sender;
 			// The map is resized to the form's new size so that tiles fill the area.
-			map.Resize(control.Size);
+			map.Resize(control.ClientSize);
 		}
 
 		static string installationPath;
@@ -1222,10 +1222,10 @@ namespace PocketEarth
 			{
 				if (installationPath == null)
 				{
-					// CodeBase is a URI string. Path.GetDirectoryName gives its folder, and the
-					// result is computed once and cached.
+					// CodeBase is a URI string; the folder of its local path is the installation
+					// folder, computed once and cached.
 					string installationUri = Assembly.GetExecutingAssembly().GetName().CodeBase;
-					installationPath = Path.GetDirectoryName(installationUri);
+					installationPath = Path.GetDirectoryName(new Uri(installationUri).LocalPath);
 				}
 				return installationPath;
 			}

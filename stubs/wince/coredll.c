@@ -3,12 +3,14 @@
  * state of device.c. Strings arrive as UTF-8 (the imports name no CharSet). Window lookups
  * use the X server Mono's WinForms draws on, through libX11 loaded at run time.
  */
+#define _GNU_SOURCE
 #include "device.h"
 #include <dlfcn.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/stat.h>
 
 /* ---- registry ---- */
 
@@ -45,6 +47,63 @@ int RegCloseKey(uint32_t handle)
 int RegDeleteKeyW(uint32_t root, const char *path)
 {
     return reg_delete_key(root, path);
+}
+
+int RegDeleteValueW(uint32_t handle, const char *name)
+{
+    return reg_delete_value(handle, name);
+}
+
+/* The same functions under the names PocketEarth imports (no W). */
+int RegOpenKeyEx(uint32_t, const char *, int, int, uint32_t *) __attribute__((alias("RegOpenKeyExW")));
+int RegQueryValueEx(uint32_t, const char *, int *, uint32_t *, uint8_t *, uint32_t *) __attribute__((alias("RegQueryValueExW")));
+int RegSetValueEx(uint32_t, const char *, int, uint32_t, const uint8_t *, uint32_t) __attribute__((alias("RegSetValueExW")));
+int RegDeleteValue(uint32_t, const char *) __attribute__((alias("RegDeleteValueW")));
+
+/* ---- shell folders and processes ---- */
+
+#define CSIDL_PERSONAL 5
+
+/* "My Documents" is the folder of that name in the phone's folder. */
+int SHGetSpecialFolderPath(void *hwnd, char *path, int csidl, int create)
+{
+    char buf[1024];
+    if (csidl != CSIDL_PERSONAL || path == NULL)
+        return 0;
+    device_path("My Documents", buf, sizeof buf);
+    if (create)
+        mkdir(buf, 0755);
+    buf[259] = 0;
+    strcpy(path, buf);
+    return 1;
+}
+
+/* A launch is recorded in device.log, with whether the file the command line names exists:
+   the phone's paths take '\\' as separator. */
+int CreateProcess(const char *application, const char *command_line, void *pa, void *ta, int inherit,
+                  int flags, void *environment, void *directory, void *startup, void *info)
+{
+    char file[1024];
+    struct stat st;
+    size_t i;
+    snprintf(file, sizeof file, "%s", command_line ? command_line : "");
+    for (i = 0; file[i]; i++)
+        if (file[i] == '\\')
+            file[i] = '/';
+    device_log("process launched: %s %s%s", application, command_line ? command_line : "",
+               file[0] == '/' ? (stat(file, &st) == 0 ? " (file found)" : " (file not found)") : "");
+    return 1;
+}
+
+/* ---- screen ---- */
+
+#define LOGPIXELSX 88
+#define LOGPIXELSY 90
+
+/* The phone's screen has 96 dots an inch. */
+int GetDeviceCaps(void *hdc, int index)
+{
+    return index == LOGPIXELSX || index == LOGPIXELSY ? 96 : 0;
 }
 
 /* ---- display ---- */
@@ -168,10 +227,76 @@ int SetWindowPos(void *hwnd, int insert_after, int x, int y, int cx, int cy, uin
     return 1;
 }
 
+/* ---- focus and clipboard: Mono's WinForms is the window system here ----
+ * Its windows are not the X server's, so these ask it through Mono's embedding API, in the
+ * running process: XplatUI.GetFocus for the focused window, Control.FromHandle for its
+ * control, Clipboard.ContainsText for the clipboard. */
+
+typedef void *(*invoke_t)(void *method, void *object, void **params, void **exception);
+static void *(*m_image_loaded)(const char *);
+static void *(*m_class_from_name)(void *, const char *, const char *);
+static void *(*m_method_from_name)(void *, const char *, int);
+static invoke_t m_invoke;
+static void *(*m_unbox)(void *);
+static void *(*m_isinst)(void *, void *);
+
+/* A static or instance method of a System.Windows.Forms class; NULL outside a Mono WinForms process. */
+static void *forms_method(const char *class_name, const char *method, int params, void **class_out)
+{
+    void *image, *klass;
+    if (m_invoke == NULL) {
+        m_image_loaded = dlsym(RTLD_DEFAULT, "mono_image_loaded");
+        m_class_from_name = dlsym(RTLD_DEFAULT, "mono_class_from_name");
+        m_method_from_name = dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
+        m_unbox = dlsym(RTLD_DEFAULT, "mono_object_unbox");
+        m_isinst = dlsym(RTLD_DEFAULT, "mono_object_isinst");
+        m_invoke = (invoke_t)dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
+    }
+    if (m_invoke == NULL || m_image_loaded == NULL || (image = m_image_loaded("System.Windows.Forms")) == NULL)
+        return NULL;
+    klass = m_class_from_name(image, "System.Windows.Forms", class_name);
+    if (class_out != NULL)
+        *class_out = klass;
+    return klass != NULL ? m_method_from_name(klass, method, params) : NULL;
+}
+
+void *GetFocus(void)
+{
+    void *method = forms_method("XplatUI", "GetFocus", 0, NULL), *exception = NULL, *result;
+    if (method == NULL || (result = m_invoke(method, NULL, NULL, &exception)) == NULL || exception != NULL)
+        return NULL;
+    return *(void **)m_unbox(result);
+}
+
+#define WM_PASTE 0x0302
+
 int SendMessage(void *hwnd, uint32_t message, int wparam, int lparam)
 {
+    if (message == WM_PASTE) {
+        /* The focused text box pastes the clipboard's text. */
+        void *text_box_class, *exception = NULL, *control, *params[1];
+        void *paste = forms_method("TextBoxBase", "Paste", 0, &text_box_class);
+        void *from_handle = forms_method("Control", "FromHandle", 1, NULL);
+        params[0] = &hwnd;
+        if (paste != NULL && from_handle != NULL && (control = m_invoke(from_handle, NULL, params, &exception)) != NULL
+            && exception == NULL && m_isinst(control, text_box_class) != NULL)
+            m_invoke(paste, control, NULL, &exception);
+        return 0;
+    }
     device_log("message 0x%04x (%d, %d) sent to window 0x%lx", message, wparam, lparam, (unsigned long)(uintptr_t)hwnd);
     return 0;
+}
+
+#define CF_TEXT 1
+#define CF_UNICODETEXT 13
+
+int IsClipboardFormatAvailable(uint32_t format)
+{
+    void *method = forms_method("Clipboard", "ContainsText", 0, NULL), *exception = NULL, *result;
+    if ((format != CF_TEXT && format != CF_UNICODETEXT) || method == NULL
+        || (result = m_invoke(method, NULL, NULL, &exception)) == NULL || exception != NULL)
+        return 0;
+    return *(uint8_t *)m_unbox(result);
 }
 
 /* ---- power ---- */

@@ -467,6 +467,23 @@ int reg_query(uint32_t handle, const char *name, uint32_t *type, uint8_t *data, 
     return unlock(ERROR_SUCCESS);
 }
 
+int reg_delete_value(uint32_t handle, const char *name)
+{
+    struct value *v;
+    struct key *k;
+    if (root_name(handle) == NULL)
+        return ERROR_INVALID_HANDLE;
+    v = locked_value(handle, name, 0);
+    if (v == NULL)
+        return unlock(ERROR_FILE_NOT_FOUND);
+    k = find_key(root_name(handle), 0);
+    free(v->name);
+    free(v->data);
+    *v = k->values[--k->count];
+    save();
+    return unlock(ERROR_SUCCESS);
+}
+
 int reg_set(uint32_t handle, const char *name, uint32_t type, const uint8_t *data, uint32_t length)
 {
     struct value *v;

@@ -4,6 +4,7 @@
  * $HOME/.wince-device) so that several programs and a test see the same phone:
  *   registry.reg  the registry, in regedit's .reg format, read on open and written on change
  *   ac            an input: "on" or "off", is the phone on AC power
+ *   COMn          an input: the tty or pty standing behind the serial port COMn:
  *   device.log    one line for each thing the phone would do that has no screen here
  */
 #ifndef DEVICE_H
@@ -29,6 +30,7 @@ int reg_open(uint32_t root, const char *path, int create, uint32_t *handle, int 
 int reg_close(uint32_t handle);
 int reg_delete_key(uint32_t root, const char *path);
 int reg_query(uint32_t handle, const char *name, uint32_t *type, uint8_t *data, uint32_t *length);
+int reg_delete_value(uint32_t handle, const char *name);
 int reg_set(uint32_t handle, const char *name, uint32_t type, const uint8_t *data, uint32_t length);
 
 #endif

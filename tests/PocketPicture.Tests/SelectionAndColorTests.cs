@@ -11,33 +11,9 @@ using P = PocketPictureTests;
 
 public class SelectionAndColorTests
 {
-    /// <summary>
-    /// Runs <paramref name="act"/> and answers the dialog it opens with <paramref name="answer"/>,
-    /// from a timer on the UI thread, as a person would; returns the dialog's message text.
-    /// </summary>
     static string Answer(System.Action act, System.Action<Form> answer)
     {
-        string text = null;
-        Timer timer = new Timer();
-        timer.Interval = 50;
-        timer.Tick += delegate
-        {
-            foreach (Form open in Application.OpenForms)
-            {
-                if (open.Modal)
-                {
-                    timer.Stop();
-                    FieldInfo message = open.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                    text = message != null ? (string)message.GetValue(open) : open.Text;
-                    answer(open);
-                    return;
-                }
-            }
-        };
-        timer.Start();
-        act();
-        timer.Stop();
-        return text;
+        return Phone.Answer(act, answer);
     }
 
     static void Close(Form dialog)

@@ -66,6 +66,53 @@ namespace PocketEarth.SerialGps
 			return retmag;
 		}
 
+		/// <summary>
+		/// The fix of a GGA sentence ($GPGGA, or another talker's): UTC time, latitude, longitude,
+		/// satellites in use and altitude. Null for any other line, a line cut short, a bad
+		/// checksum or a sentence without a fix (quality 0).
+		/// </summary>
+		public static GpsFix GetFix(string nmeaLine)
+		{
+			// A line may start with the LF of the previous line's CR LF.
+			string line = nmeaLine.Trim();
+			int star = line.IndexOf('*');
+			if (star >= 0)
+			{
+				int sum = 0;
+				for (int i = 1; i < star; i++)
+				{
+					sum ^= line[i];
+				}
+				if (star + 3 > line.Length || sum.ToString("X2") != line.Substring(star + 1, 2).ToUpper())
+				{
+					return null;
+				}
+				line = line.Substring(0, star);
+			}
+			string[] parts = line.Split(NmeaColumnDelimiters);
+			if (parts.Length < 10 || parts[0].Length != 6 || parts[0][0] != '$' || !parts[0].EndsWith("GGA")
+				|| parts[1].Length < 6 || parts[2].Length == 0 || parts[4].Length == 0
+				|| parts[6].Length == 0 || parts[6] == "0")
+			{
+				return null;
+			}
+			GpsFix fix = new GpsFix();
+			DateTime today = DateTime.UtcNow.Date;
+			fix.m_time = today.Add(new TimeSpan(int.Parse(parts[1].Substring(0, 2)), int.Parse(parts[1].Substring(2, 2)), 0))
+				.AddSeconds(Utility.ParseDouble(parts[1].Substring(4)));
+			fix.m_latitude = ConvertFromDegMinToDeg(parts[2], parts[3]);
+			fix.m_longitude = ConvertFromDegMinToDeg(parts[4], parts[5]);
+			if (parts[7].Length > 0)
+			{
+				fix.m_satellitesVisible = int.Parse(parts[7]);
+			}
+			if (parts[9].Length > 0)
+			{
+				fix.m_altitude = Utility.ParseDouble(parts[9]);
+			}
+			return fix;
+		}
+
 		public static bool GetCourseAndSpeed(string line, out double course, out double kph) {
 			string[] parts = line.Split(NmeaColumnDelimiters);
 			// A VTG sentence splits into 11 fields. Field 1 holds the course in degrees and field
