@@ -149,8 +149,13 @@ namespace PocketEarth
 				}
 				try
 				{
-					// Read through memory so the file stays free to be deleted.
+					// Read through memory so the file stays free to be deleted. A file that is no
+					// picture may only fail when the picture is first used.
 					bitmap = new Bitmap(new MemoryStream(File.ReadAllBytes(filename)));
+					if (bitmap.Width <= 0)
+					{
+						throw new ArgumentException(filename);
+					}
 				}
 				catch (ArgumentException)
 				{

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the phone's coredll.dll, continued: its kernel objects. Events (named ones
  * shared between processes as a file "event.NAME" in the phone's folder), point-to-point
- * message queues (POSIX message queues of the same name, so two processes meet), and serial
+ * message queues (POSIX message queues of the same name and phone, so two processes meet), and serial
  * ports: "COMn:" opens the device named in the phone's input file "COMn" (a tty or pty), and
  * the port's DCB is applied as termios. Errors are given back in errno, which Mono reads as
  * the last Win32 error.
@@ -11,6 +11,7 @@
 #include <fcntl.h>
 #include <mqueue.h>
 #include <pthread.h>
+#include <signal.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -215,18 +216,30 @@ void *CreateMsgQueue(const char *name, struct msgqueue_options *options)
 {
     struct object *q;
     struct mq_attr attr;
-    char path[300];
+    char path[300], owner[1024], pid[32], *c;
+    uint32_t hash = 2166136261u;
     mqd_t mq;
     int existed = 0;
     void *h;
     if (name == NULL || options == NULL)
         return NULL;
-    snprintf(path, sizeof path, "/%s", name);
+    /* Each phone (its folder) has queues of its own. */
+    device_path("", owner, sizeof owner);
+    for (c = owner; *c; c++)
+        hash = (hash ^ (unsigned char)*c) * 16777619u;
+    snprintf(path, sizeof path, "/%s.%08x", name, hash);
     memset(&attr, 0, sizeof attr);
     attr.mq_maxmsg = system_limit("/proc/sys/fs/mqueue/msg_max", options->max_messages ? options->max_messages : 10);
     attr.mq_msgsize = system_limit("/proc/sys/fs/mqueue/msgsize_max", options->max_message);
+    /* A queue whose maker has ended is gone on the phone: its messages are not met again. */
+    snprintf(owner, sizeof owner, "queue.%s", name);
+    if (device_input(owner, pid, sizeof pid) && kill(atoi(pid), 0) != 0 && errno == ESRCH)
+        mq_unlink(path);
     mq = mq_open(path, O_RDWR | O_CREAT | O_EXCL, 0666, &attr);
-    if (mq == (mqd_t)-1 && errno == EEXIST) {
+    if (mq != (mqd_t)-1) {
+        snprintf(pid, sizeof pid, "%d", (int)getpid());
+        device_state(owner, pid);
+    } else if (errno == EEXIST) {
         existed = 1;
         mq = mq_open(path, O_RDWR);
     }
@@ -405,10 +418,15 @@ int CloseHandle(void *handle)
     o = &objects[i];
     pthread_mutex_lock(&mutex);
     if (o->kind == QUEUE) {
+        char path[1024];
         /* As on the phone, the queue ends with the process that made it; stale messages with it. */
         mq_close(o->queue);
-        if (o->creator)
+        if (o->creator) {
+            char owner[1024];
             mq_unlink(o->queue_name);
+            snprintf(owner, sizeof owner, "queue.%.*s", (int)(strrchr(o->queue_name, '.') - o->queue_name - 1), o->queue_name + 1);
+            unlink(device_path(owner, path, sizeof path));
+        }
         free(o->queue_name);
     }
     else if (o->kind == PORT)

@@ -72,9 +72,13 @@ public static class Earth
     /// <summary>Pumps messages until the condition holds, for up to ten seconds.</summary>
     public static bool Until(Func<bool> condition)
     {
-        for (int i = 0; i < 200 && !condition(); i++)
+        for (int i = 0; i < 200; i++)
+        {
+            if (condition())
+                return true;
             Phone.Pump(50);
-        return condition();
+        }
+        return false;
     }
 
     /// <summary>

@@ -78,12 +78,12 @@ namespace Microsoft.WindowsMobile.PocketOutlook
 
 		/// <summary>
 		/// Opens the compose form of the account's mail with the fields filled in: recorded in
-		/// device.log, the body's lines indented under it.
+		/// device.log on one line, the body's line breaks written as \n.
 		/// </summary>
 		public static void DisplayComposeForm(string accountName, string recipients, string subject, string body)
 		{
 			Device.Log("mail composed in " + accountName + " to " + (recipients == null ? "(nobody yet)" : recipients)
-				+ ", subject: " + subject + "\n\t" + body.TrimEnd('\n').Replace("\n", "\n\t"));
+				+ ", subject: " + subject + ", body: " + body.TrimEnd('\n').Replace("\n", "\\n"));
 		}
 	}
 }
