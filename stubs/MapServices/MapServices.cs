@@ -7,8 +7,9 @@
 // beside this program, routes are built between the two points asked for. Each request is
 // written to the log file as one line.
 //
-//   mono MapServices.exe PORTFILE LOGFILE [CERTIFICATE.pfx]
-// listens on a free port and writes its number to PORTFILE.
+//   mono MapServices.exe [--stdin] PORTFILE LOGFILE [CERTIFICATE.pfx]
+// listens on a free port and writes its number to PORTFILE; with --stdin it ends when its standard
+// input ends (when the program that started it does).
 using System;
 using System.Collections;
 using System.Drawing;
@@ -33,6 +34,15 @@ namespace MapServices
 
 		public static void Main(string[] args)
 		{
+			if (args[0] == "--stdin")
+			{
+				Thread watch = new Thread(new ThreadStart(EndWithInput));
+				watch.IsBackground = true;
+				watch.Start();
+				string[] rest = new string[args.Length - 1];
+				Array.Copy(args, 1, rest, 0, rest.Length);
+				args = rest;
+			}
 			s_logFile = args[1];
 			if (args.Length > 2)
 			{
@@ -48,6 +58,14 @@ namespace MapServices
 				thread.IsBackground = true;
 				thread.Start(client);
 			}
+		}
+
+		private static void EndWithInput()
+		{
+			while (Console.In.ReadLine() != null)
+			{
+			}
+			Environment.Exit(0);
 		}
 
 		private static void Log(string line)

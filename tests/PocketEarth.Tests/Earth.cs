@@ -14,16 +14,19 @@ public static class Earth
 {
     public static readonly string Services = Path.Combine(Path.GetTempPath(), "mapservices-" + Guid.NewGuid().ToString("N"));
 
+    /// <summary>The map services stand-in, kept here so its input stays open.</summary>
+    static Process s_server;
+
     static Earth()
     {
         Directory.CreateDirectory(Services);
         string folder = AppDomain.CurrentDomain.BaseDirectory;
         string certificates = Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".local/share/wince-mapservices");
         Process.Start(new ProcessStartInfo("bash", "\"" + Path.Combine(folder, "certificate") + "\" \"" + certificates + "\"") { UseShellExecute = false }).WaitForExit();
-        Process server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "MapServices.exe") + "\" \"" +
+        // It ends with this process: its input, left open here, closes then.
+        s_server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "MapServices.exe") + "\" --stdin \"" +
             Path.Combine(Services, "port") + "\" \"" + Path.Combine(Services, "log") + "\" \"" + Path.Combine(certificates, "local.live.com.pfx") + "\"")
-            { UseShellExecute = false });
-        AppDomain.CurrentDomain.ProcessExit += delegate { server.Kill(); };
+            { UseShellExecute = false, RedirectStandardInput = true });
         while (!File.Exists(Path.Combine(Services, "port")) || File.ReadAllText(Path.Combine(Services, "port")).Trim().Length == 0)
             Thread.Sleep(50);
         Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + File.ReadAllText(Path.Combine(Services, "port")).Trim());
