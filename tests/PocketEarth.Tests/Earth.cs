@@ -73,7 +73,9 @@ public static class Earth
     }
 
     /// <summary>Pumps messages until the condition holds, for up to ten seconds.</summary>
-    public static bool Until(Func<bool> condition)
+    public delegate bool Condition();
+
+    public static bool Until(Condition condition)
     {
         for (int i = 0; i < 200; i++)
         {
