@@ -100,7 +100,7 @@ namespace PocketEarth
 		private static extern bool CloseHandle(IntPtr hObject);
 
 		[DllImport("coredll.dll")]
-		internal static extern bool SHGetSpecialFolderPath(IntPtr hwndOwner, System.Text.StringBuilder lpszPath, int nFolder, bool fCreate);
+		static extern bool SHGetSpecialFolderPath(IntPtr hwndOwner, System.Text.StringBuilder lpszPath, int nFolder, bool fCreate);
 
 
 		private static int s_osVersion = 0;
@@ -1228,6 +1228,19 @@ namespace PocketEarth
 					installationPath = Path.GetDirectoryName(new Uri(installationUri).LocalPath);
 				}
 				return installationPath;
+			}
+		}
+
+		/// <summary>
+		/// The "My Documents" folder of the device's built-in storage (CSIDL_PERSONAL).
+		/// </summary>
+		internal static string PersonalFolder
+		{
+			get
+			{
+				System.Text.StringBuilder personal = new System.Text.StringBuilder(260);
+				SHGetSpecialFolderPath(IntPtr.Zero, personal, 5, true);
+				return personal.ToString();
 			}
 		}
 

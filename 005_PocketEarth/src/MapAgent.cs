@@ -13,11 +13,6 @@ namespace PocketEarth
 	/// </summary>
 	public class MapAgent
 	{
-		/// <summary>
-		/// CSIDL_PERSONAL, the "My Documents" folder.
-		/// </summary>
-		private const int CSIDL_PERSONAL = 5;
-
 		private Map m_map;
 		private Size m_canvasSize;
 		private int m_mapZoomLevel;
@@ -31,9 +26,7 @@ namespace PocketEarth
 		{
 			m_map = map;
 			m_mapZoomLevel = map.ZoomLevel;
-			System.Text.StringBuilder personal = new System.Text.StringBuilder(260);
-			FormPocketEarth.SHGetSpecialFolderPath(IntPtr.Zero, personal, CSIDL_PERSONAL, true);
-			m_imagePath = Path.Combine(personal.ToString(), "MapAgent-Location.png");
+			m_imagePath = Path.Combine(FormPocketEarth.PersonalFolder, "MapAgent-Location.png");
 			m_adapter = new PluginAdapter(this);
 			m_adapter.Init();
 		}

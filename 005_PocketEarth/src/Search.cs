@@ -80,13 +80,14 @@ namespace PocketEarth
 			foreach (string line in reply.Split('\n'))
 			{
 				string[] fields = line.TrimEnd('\r').Split('\t');
-				double number;
-				if (fields.Length == 6 && fields[0] == kind &&
-					double.TryParse(fields[4], NumberStyles.Float, CultureInfo.InvariantCulture, out number) &&
-					double.TryParse(fields[5], NumberStyles.Float, CultureInfo.InvariantCulture, out number) &&
-					(kind == "business" ||
-					(double.TryParse(fields[2], NumberStyles.Float, CultureInfo.InvariantCulture, out number) &&
-					double.TryParse(fields[3], NumberStyles.Float, CultureInfo.InvariantCulture, out number))))
+				bool numbers = fields.Length == 6 && fields[0] == kind;
+				// A place's last four fields are numbers, a business's last two.
+				for (int i = (kind == "place" ? 2 : 4); numbers && i < 6; i++)
+				{
+					double number;
+					numbers = double.TryParse(fields[i], NumberStyles.Float, CultureInfo.InvariantCulture, out number);
+				}
+				if (numbers)
 				{
 					matches.Add(fields);
 				}

@@ -13,10 +13,6 @@ namespace PocketEarth
 	public class TileCache
 	{
 		/// <summary>
-		/// CSIDL_PERSONAL, the "My Documents" folder of built-in storage.
-		/// </summary>
-		private const int CSIDL_PERSONAL = 5;
-		/// <summary>
 		/// How many decoded tiles stay in memory.
 		/// </summary>
 		private const int MaxBitmaps = 48;
@@ -37,9 +33,7 @@ namespace PocketEarth
 			object useStorageCard = Registry.GetValue(key, "UseStorageCard");
 			Registry.CloseKey(key);
 
-			System.Text.StringBuilder personal = new System.Text.StringBuilder(260);
-			FormPocketEarth.SHGetSpecialFolderPath(IntPtr.Zero, personal, CSIDL_PERSONAL, true);
-			string folder = personal.ToString();
+			string folder = FormPocketEarth.PersonalFolder;
 			if (useStorageCard != null && (int)useStorageCard == 1)
 			{
 				// The storage card is mounted beside "My Documents", at the root of the phone.

@@ -294,17 +294,16 @@ namespace MapServices
 	}
 
 	/// <summary>
-	/// The usage web service: records the call, answers true.
+	/// The usage web service: the call is recorded in the log (with its request); LogUsage
+	/// answers that it was.
 	/// </summary>
 	internal class Usage
 	{
 		public static string Answer(string soap)
 		{
-			string method = soap.Contains("<LogUsage") ? "LogUsage" : "HelloWorld";
-			string result = method == "LogUsage" ? "true" : "Hello World";
 			return "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">" +
-				"<soap:Body><" + method + "Response xmlns=\"http://tempuri.org/\"><" + method + "Result>" + result + "</" + method +
-				"Result></" + method + "Response></soap:Body></soap:Envelope>";
+				"<soap:Body><LogUsageResponse xmlns=\"http://tempuri.org/\"><LogUsageResult>" + soap.Contains("<LogUsage ").ToString().ToLower() +
+				"</LogUsageResult></LogUsageResponse></soap:Body></soap:Envelope>";
 		}
 	}
 }
