@@ -1,7 +1,8 @@
 /*
  * Stand-in for a serial GPS receiver: a pseudo-terminal that the phone's port COMn: stands for
- * (its name is written to the input file COMn), on which it sends an NMEA GGA sentence every
- * second for the position it is given; "nofix" sends sentences without a fix.
+ * (its name is written to the input file COMn, removed again when it ends on Ctrl-C or kill),
+ * on which it sends an NMEA GGA sentence every second for the position it is given; "nofix"
+ * sends sentences without a fix.
  *   gps-receiver COM3 47.6062 -122.3321
  *   gps-receiver COM3 nofix
  */
@@ -9,6 +10,7 @@
 #include "device.h"
 #include <fcntl.h>
 #include <math.h>
+#include <signal.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -22,6 +24,15 @@ static void degrees_minutes(char *out, size_t size, double value, int digits, ch
     double a = fabs(value);
     int degrees = (int)a;
     snprintf(out, size, "%0*d%07.4f,%c", digits, degrees, (a - degrees) * 60, value < 0 ? negative : positive);
+}
+
+/* The input file COMn, so that a port with no receiver behind it has nothing standing for it. */
+static char port_file[1024];
+
+static void stop(int signal_number)
+{
+    unlink(port_file);
+    _exit(0);
 }
 
 int main(int argc, char **argv)
@@ -49,6 +60,9 @@ int main(int argc, char **argv)
     tcsetattr(slave, TCSANOW, &raw);
     fcntl(master, F_SETFL, O_NONBLOCK);
     device_state(argv[1], ptsname(master));
+    device_path(argv[1], port_file, sizeof port_file);
+    signal(SIGINT, stop);
+    signal(SIGTERM, stop);
     printf("%s is %s\n", argv[1], ptsname(master));
     fflush(stdout);
     for (;;) {
