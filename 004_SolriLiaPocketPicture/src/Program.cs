@@ -24,9 +24,19 @@ namespace SolriLia.PocketPicture
             }
         }
 
+        /// <summary>
+        /// A failure in an event handler leaves Application.Run, as on the phone, so that Main shows
+        /// the recovery window; it keeps its own stack trace.
+        /// </summary>
+        private static void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
+        {
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.Exception).Throw();
+        }
+
         [MTAThread]
         static void Main()
         {
+            Application.ThreadException += new System.Threading.ThreadExceptionEventHandler(Program.Application_ThreadException);
             PocketPicture.Program.MainForm = new PocketPictureForm();
             try
             {
@@ -34,6 +44,9 @@ namespace SolriLia.PocketPicture
             }
             catch (Exception exc)
             {
+                // The main window ends, and with it any hold it has on the stylus; its picture stays
+                // for the recovery window.
+                PocketPicture.Program.MainForm.Hide();
                 PocketPicture.Program.UnhandledException = exc;
                 System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ThreadStart(Program.RecoveryProc));
                 thread.Start();

@@ -292,14 +292,18 @@ public class PocketPictureTests
             PocketPictureForm form = Program.MainForm;
             if (form != null && form.IsHandleCreated && !thrown)
             {
-                // an event handler of the main window fails (a timer's, on the window's thread)
+                // the zoom-in tool, tapped on the picture until its zoom overflows in the canvas's
+                // mouse handler; the taps are button messages that the window's own loop dispatches
                 thrown = true;
                 form.BeginInvoke(new MethodInvoker(delegate
                 {
-                    Timer timer = new Timer();
-                    timer.Interval = 10;
-                    timer.Tick += delegate { timer.Stop(); throw new InvalidOperationException("tool failed"); };
-                    timer.Start();
+                    Tap(Find<ZoomInTool>(form, "Zoom1"));
+                    Type message = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+                    MethodInfo post = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage",
+                        BindingFlags.Static | BindingFlags.NonPublic, null, new Type[] { typeof(IntPtr), message, typeof(IntPtr), typeof(IntPtr) }, null);
+                    for (int tap = 0; tap < 60; tap++)
+                        foreach (int button in new int[] { 0x201, 0x202 })
+                            post.Invoke(null, new object[] { form.BitmapZoomer.Handle, Enum.ToObject(message, button), (IntPtr)1, (IntPtr)(40 << 16 | 40) });
                 }));
             }
             foreach (Form open in Application.OpenForms)
@@ -307,7 +311,9 @@ public class PocketPictureTests
                     recovery = (RecoveryForm)open;
         }
         Assert.NotNull(recovery);
-        Assert.Equal("tool failed", Program.UnhandledException.Message);
+        Assert.IsType<OverflowException>(Program.UnhandledException);
+        Assert.False(Program.MainForm.Visible);
+        Assert.Contains("ZoomInTool.MouseDown", recovery.Controls[0].Text);
         recovery.BeginInvoke(new MethodInvoker(recovery.Close));
         Assert.True(main.Join(10000));
         Program.MainForm = null;
