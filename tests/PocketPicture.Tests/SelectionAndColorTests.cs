@@ -228,6 +228,10 @@ public class SelectionAndColorTests
             if (control.Controls.Count == 1 && control.Controls[0] is HSVDropDownControl)
                 picker = (HSVDropDownControl)control.Controls[0];
         Assert.Equal(255, ((HueSaturationControl)picker.Controls[0]).SelectedValue);
+        // the field, the brightness strip and OK all lie inside the drop-down as it shows
+        Assert.True(picker.Parent.ClientRectangle.Contains(picker.Bounds));
+        foreach (Control part in picker.Controls)
+            Assert.True(picker.ClientRectangle.Contains(part.Bounds), part + " " + part.Bounds + " outside " + picker.Size);
 
         // pure red: hue 0 and full saturation in the corner, full brightness
         HueSaturationControl field = (HueSaturationControl)picker.Controls[0];

@@ -224,6 +224,7 @@ namespace SolriLia.CommonLibrary
                 maxHeight = form.ClientSize.Height - 2;
             }
             Size size = content.GetOptimalSize(maxWidth, maxHeight);
+            content.Control.Size = size;
             content.Initialize();
             content.CloseParentDropDown += new EventHandler(content_CloseParentDropDown);
             Open(element, content, content.Control, new Rectangle(0, top, size.Width + 2, size.Height + 2));
