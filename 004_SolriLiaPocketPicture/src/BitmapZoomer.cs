@@ -284,6 +284,7 @@ namespace SolriLia.PocketPicture
 				y*zoomFactor/ZoomFactorUnit + zoomFactor/ZoomFactorUnit/2 + delta - yoffset,
 				x*zoomFactor/ZoomFactorUnit + zoomFactor/ZoomFactorUnit/2 + delta - xoffset,
 				y*zoomFactor/ZoomFactorUnit + zoomFactor/ZoomFactorUnit/2 - delta - yoffset);
+			pen.Dispose();
 		}
 
 		#region Event handlers

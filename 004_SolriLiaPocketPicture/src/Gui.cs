@@ -179,7 +179,8 @@ namespace SolriLia.PocketPicture
         public override void DrawImage(Graphics gr)
         {
             // Preview draws a diagonal across the whole image-list tile at the real pen width.
-            gr.DrawLine(new Pen(Color.Green, penWidth), 0, 0, Form.ImageList.ImageSize.Width, Form.ImageList.ImageSize.Height);
+            using (Pen pen = new Pen(Color.Green, penWidth))
+                gr.DrawLine(pen, 0, 0, Form.ImageList.ImageSize.Width, Form.ImageList.ImageSize.Height);
         }
         /// <summary>
         /// Mark current pen width action as selected.

@@ -427,16 +427,18 @@ namespace SolriLia.PocketPicture
             // so this copy is what covers the area.
             gr.DrawImage(this.bmp, rect, rect, GraphicsUnit.Pixel);
 
+            Pen pen = new Pen(Color.Black, 3);
             if (this.orientation == Orientation.Vertical)
             {
                 // Puts the marker at the pixel for the current hue and saturation. Saturation is
                 // flipped so that higher values sit lower in the field.
-                gr.DrawEllipse(new Pen(Color.Black, 3), new Rectangle(this.selectedHue / this.divHue - 3, this.bmp.Height - 1 - this.selectedSaturation / this.divSaturation - 3, 6, 6));
+                gr.DrawEllipse(pen, new Rectangle(this.selectedHue / this.divHue - 3, this.bmp.Height - 1 - this.selectedSaturation / this.divSaturation - 3, 6, 6));
             }
             else
             {
-                gr.DrawEllipse(new Pen(Color.Black, 3), new Rectangle(this.bmp.Width - 1 - this.selectedSaturation / this.divSaturation - 3, this.selectedHue / this.divHue - 3, 6, 6));
+                gr.DrawEllipse(pen, new Rectangle(this.bmp.Width - 1 - this.selectedSaturation / this.divSaturation - 3, this.selectedHue / this.divHue - 3, 6, 6));
             }
+            pen.Dispose();
         }
 
         protected void RepaintRectangle(Rectangle rect)

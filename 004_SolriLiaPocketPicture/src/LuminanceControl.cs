@@ -95,10 +95,14 @@ namespace SolriLia.PocketPicture
         /// from selectedColor.
         /// </summary>
         private Color bitmapRenderedForColor = Color.White;
+        /// <summary>
+        /// The control size the cached gradient was drawn for; a resize rebuilds it too.
+        /// </summary>
+        private Size bitmapRenderedForSize;
 
         public unsafe void RenderBitmap()
         {
-            if (this.bitmapRenderedForColor == this.selectedColor && this.bmp != null)
+            if (this.bitmapRenderedForColor == this.selectedColor && this.bitmapRenderedForSize == this.Size && this.bmp != null)
             {
                 return;
             }
@@ -110,6 +114,7 @@ namespace SolriLia.PocketPicture
             }
 
             this.bitmapRenderedForColor = this.selectedColor;
+            this.bitmapRenderedForSize = this.Size;
 
             if (this.orientation == Orientation.Vertical)
             {
@@ -122,9 +127,9 @@ namespace SolriLia.PocketPicture
                 byte* bmpPtr = (byte*)bmpData.Scan0.ToPointer();
 
                 int max = this.bmp.Height - 1;
-                // Row y has intensity y/max of the colour, so the top row is black and the bottom
-                // row is the full colour. The bitmap must be at least 2 rows high, because max is
-                // a divisor.
+                // Intensity y/max of the colour, with y counting down while the rows are written
+                // top down, so the top row is the full colour and the bottom row is black. The
+                // bitmap must be at least 2 rows high, because max is a divisor.
                 for (int y = max; y >= 0; y--)
                 {
                     ColorBgra color = ColorBgra.FromRgb((byte)(((int)this.bitmapRenderedForColor.R) * y / max), (byte)(((int)this.bitmapRenderedForColor.G) * y / max), (byte)(((int)this.bitmapRenderedForColor.B) * y / max));
@@ -199,7 +204,7 @@ namespace SolriLia.PocketPicture
             // by -rect.Left and -rect.Top.
             gr.DrawRectangle(new Pen(Color.Gray), new Rectangle(-rect.Left, -rect.Top, this.bmp.Width, this.bmp.Height));
             Rectangle rsect = Rectangle.Intersect(new Rectangle(1 - rect.Left, 1 - rect.Top, this.bmp.Width, this.bmp.Height), new Rectangle(0, 0, rect.Width, rect.Height));
-            gr.DrawImage(this.bmp, rsect, rsect, GraphicsUnit.Pixel);
+            gr.DrawImage(this.bmp, rsect, new Rectangle(rsect.X - 1 + rect.Left, rsect.Y - 1 + rect.Top, rsect.Width, rsect.Height), GraphicsUnit.Pixel);
 
             if (this.orientation == Orientation.Vertical)
             {
@@ -277,6 +282,9 @@ namespace SolriLia.PocketPicture
         {
             if (this.mouseDown)
             {
+                // A change of orientation or size since the last paint drops the gradient, and the
+                // value is taken from the one drawn next.
+                this.RenderBitmap();
                 if (this.orientation == Orientation.Vertical)
                 {
                     // Inverse of the arrow placement. For example, with bmp.Height 200, e.Y = 101

@@ -115,9 +115,8 @@ namespace SolriLia.PocketPicture
 				oldBitmap = null;
 			}
 			else
-				gr.FillRectangle(
-					new SolidBrush(this.Form.PaletteSelectedColor),
-					this.Form.BitmapZoomer.SelectionRect);
+				using (SolidBrush brush = new SolidBrush(this.Form.PaletteSelectedColor))
+					gr.FillRectangle(brush, this.Form.BitmapZoomer.SelectionRect);
 		}
 		#endregion
 		
@@ -197,6 +196,8 @@ namespace SolriLia.PocketPicture
 
 			// What lies under the new place is saved before the selection is drawn over it, so the
 			// next step can restore it.
+			if (oldBitmap != null)
+				oldBitmap.Dispose();
 			oldBitmap = new Bitmap(this.Form.BitmapZoomer.SelectionRect.Width,
 					this.Form.BitmapZoomer.SelectionRect.Height,
 					System.Drawing.Imaging.PixelFormat.Format32bppRgb);
@@ -294,6 +295,8 @@ namespace SolriLia.PocketPicture
 
 		public void FillSelection()
 		{
+			if (selection != null)
+				selection.Dispose();
 			selection = new Bitmap(this.Form.BitmapZoomer.SelectionRect.Width,
 					this.Form.BitmapZoomer.SelectionRect.Height,
 					System.Drawing.Imaging.PixelFormat.Format32bppRgb);
@@ -475,6 +478,11 @@ namespace SolriLia.PocketPicture
 
 		public void SelectAll()
 		{
+			// What lay under an earlier placement belongs to that area; the whole picture has
+			// nothing under it.
+			if (oldBitmap != null)
+				oldBitmap.Dispose();
+			oldBitmap = null;
 			Form.BitmapZoomer.SelectionRect = new Rectangle(0, 0, Form.BitmapZoomer.Bitmap.Width, Form.BitmapZoomer.Bitmap.Height);
 			FillSelection();
 			Form.BitmapZoomer.InvalidateBitmap(0, 0,

@@ -53,6 +53,16 @@ public class SelectionAndColorTests
         P.Tap(P.Find<SelectAllAction>(form, "Selection2"));
         Assert.Equal(new Rectangle(Point.Empty, form.BitmapZoomer.Bitmap.Size), form.BitmapZoomer.SelectionRect);
         form.Close();
+
+        // after a move, moving the whole picture leaves the background colour behind it
+        form = Selected();
+        form.PaletteSelectedColor = Color.Blue;
+        P.Stroke(form, 12, 12, 62, 52);
+        P.Tap(P.Find<SelectAllAction>(form, "Selection2"));
+        P.Stroke(form, 5, 5, 25, 5);
+        Assert.Equal(Color.Blue.ToArgb(), Argb(form, 5, 5));
+        Assert.Equal(Color.Red.ToArgb(), Argb(form, 81, 51));
+        form.Close();
     }
 
     [Fact]
@@ -289,5 +299,33 @@ public class SelectionAndColorTests
         Assert.Equal(128, field.SelectedValue);
         Assert.Equal(Color.FromArgb(0, 128, 128).ToArgb(), HueSaturationControl.HSVToColor(180, 230, 128).ToArgb());
         Assert.Equal(Color.FromArgb(128, 128, 128).ToArgb(), HueSaturationControl.HSVToColor(77, 0, 128).ToArgb());
+    }
+
+    static Color Painted(Control control, int x, int y)
+    {
+        Bitmap shot = new Bitmap(control.Width, control.Height);
+        Graphics gr = Graphics.FromImage(shot);
+        P.Raise(control, "Paint", new PaintEventArgs(gr, control.ClientRectangle));
+        gr.Dispose();
+        return shot.GetPixel(x, y);
+    }
+
+    [Fact]
+    public void TheBrightnessStripDrawsAndReadsAtItsCurrentSizeAndOrientation()
+    {
+        // the gradient runs from the full colour in its first row to black in its last, inside a
+        // 1-pixel frame
+        LuminanceControl strip = new LuminanceControl();
+        strip.Size = new Size(20, 102);
+        Assert.Equal(Color.White.ToArgb(), Painted(strip, 5, 1).ToArgb());
+        Assert.Equal(Color.Black.ToArgb(), Painted(strip, 5, 100).ToArgb());
+        strip.Height = 202;
+        Assert.Equal(Color.Black.ToArgb(), Painted(strip, 5, 200).ToArgb());
+
+        // turned before it is drawn again, a tap at the start of the strip is full brightness
+        strip.Orientation = Orientation.Horizontal;
+        P.Mouse(strip, "MouseDown", 1, 1);
+        P.Mouse(strip, "MouseUp", 1, 1);
+        Assert.Equal(255, strip.SelectedValue);
     }
 }
