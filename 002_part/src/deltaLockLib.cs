@@ -196,9 +196,9 @@ class ScreenManipulator
 
 	public static void FullscreenOn(Form parent)
 	{
-		// Minimizing first and then forcing the window topmost and to the foreground leaves it
+		// Maximizing first and then forcing the window topmost and to the foreground leaves it
 		// covering the screen.
-		parent.WindowState = FormWindowState.Minimized;
+		parent.WindowState = FormWindowState.Maximized;
 
 		// The window is looked up by its caption, so another window with the same caption may be
 		// picked instead.

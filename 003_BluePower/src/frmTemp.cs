@@ -89,7 +89,9 @@ namespace BluePower
             if (objKey != null)
             {
                 // Any nonzero number counts as connected.
-                return (Conversion.Val(objKey.GetValue("Handsfree")) != 0);
+                bool blnConnected = (Conversion.Val(objKey.GetValue("Handsfree")) != 0);
+                objKey.Close();
+                return blnConnected;
             }
             else
             {
@@ -114,6 +116,7 @@ namespace BluePower
                 objKey.SetValue("SetDiscoverable", 0);
                 m_blnSetDiscoverable = false;
             }
+            objKey.Close();
 
             // Seed from the radio so the first tick doesn't reapply its current mode.
             m_enmState = m_objRadio.GetState();

@@ -157,6 +157,12 @@ public class DeltaLockTests
             Assert.DoesNotContain("display off", phone.Log());
             Assert.Contains("buttons grabbed", phone.Log());
             form.Close();
+
+            // the settings program's copy of the screen helpers covers the screen the same way
+            Form other = new Form();
+            config::ScreenManipulator.FullscreenOn(other);
+            Assert.Equal(FormWindowState.Maximized, other.WindowState);
+            other.Dispose();
         }
     }
 
