@@ -249,12 +249,11 @@ namespace PocketEarth
 			}
 
 			// The waypoint arrays follow the match as two single-quoted strings; scan for the
-			// closing quote, skipping quotes escaped by a single backslash but not those after an
-			// escaped backslash.
+			// closing quote, skipping quotes escaped by a backslash.
 			int mStart = m.Length;
 			int mEnd = mStart - 1;
 			do mEnd = reply.IndexOf('\'', mEnd + 1);
-			while (reply[mEnd - 1] == '\\' && reply[mEnd - 2] != '\\');
+			while (IsEscaped(reply, mEnd));
 
 			String lats = reply.Substring(mStart, mEnd - mStart);
 
@@ -263,7 +262,7 @@ namespace PocketEarth
 			int mStart2 = mEnd + 3;
 			int mEnd2   = mStart2 - 1;
 			do mEnd2 = reply.IndexOf('\'', mEnd2 + 1);
-			while (reply[mEnd2 - 1] == '\\' && reply[mEnd2 - 2] != '\\');
+			while (IsEscaped(reply, mEnd2));
 
 			String lons = reply.Substring(mStart2, mEnd2 - mStart2);
 
@@ -328,6 +327,20 @@ namespace PocketEarth
 				directions.m_routes[i++].ZoomLevel = int.Parse(c.Value);
 			}
 			return directions;
+		}
+
+		/// <summary>
+		/// A quote is escaped when an odd number of backslashes stands before it; after an even
+		/// number they are escaped backslashes themselves.
+		/// </summary>
+		static private bool IsEscaped(string s, int quote)
+		{
+			int backslashes = 0;
+			while (s[quote - 1 - backslashes] == '\\')
+			{
+				backslashes++;
+			}
+			return backslashes % 2 == 1;
 		}
 
 		static private double[] DecodeCoordinatesString(string s)

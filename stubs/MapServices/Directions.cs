@@ -95,8 +95,7 @@ namespace MapServices
 		/// <summary>
 		/// Each coordinate as 4 bytes, big-endian, sign in the top bit, magnitude x 1,000,000.
 		/// Printable bytes go as they are, a quote as \' and a backslash as \\, the rest (and 'x',
-		/// which would read as an escape) as \xNN. A backslash byte before a quote byte would
-		/// look like the string's end to the client, so such a value moves by one millionth.
+		/// which would read as an escape) as \xNN.
 		/// </summary>
 		private static string Encode(double[] values)
 		{
@@ -104,13 +103,7 @@ namespace MapServices
 			foreach (double value in values)
 			{
 				long magnitude = (long)Math.Round(Math.Abs(value) * 1000000);
-				byte[] bytes;
-				do
-				{
-					bytes = new byte[] { (byte)((int)(magnitude >> 24) | (value < 0 ? 0x80 : 0)), (byte)(magnitude >> 16), (byte)(magnitude >> 8), (byte)magnitude };
-					magnitude++;
-				}
-				while (HasBackslashQuote(bytes, text));
+				byte[] bytes = new byte[] { (byte)((int)(magnitude >> 24) | (value < 0 ? 0x80 : 0)), (byte)(magnitude >> 16), (byte)(magnitude >> 8), (byte)magnitude };
 				foreach (byte b in bytes)
 				{
 					if (b == '\'' || b == '\\')
@@ -128,20 +121,6 @@ namespace MapServices
 				}
 			}
 			return text.ToString();
-		}
-
-		private static bool HasBackslashQuote(byte[] bytes, StringBuilder before)
-		{
-			bool backslash = before.Length > 0 && before[before.Length - 1] == '\\';
-			foreach (byte b in bytes)
-			{
-				if (backslash && b == '\'')
-				{
-					return true;
-				}
-				backslash = b == '\\';
-			}
-			return false;
 		}
 	}
 }

@@ -160,6 +160,18 @@ public class DirectionsTests
         Assert.Equal(new double[] { -1.0, 2.579576 }, Decode("\\x80\\x0FB@\\x00\\'\\\\\\x78"));
         // An incomplete number at the end is dropped.
         Assert.Equal(new double[] { 1.0 }, Decode("\\x00\\x0FB@\\x00\\x0F"));
+
+        // A start at 47.602727 (0x02D65C27) sends a backslash byte and then a quote byte.
+        using (Phone phone = new Phone())
+        {
+            FormPocketEarth form = Earth.Open(phone, "geo:47.602727,-122.3321");
+            Earth.Call(form, "menuStartingLocation_Click");
+            Earth.Key(form, Keys.Right);
+            Earth.Call(form, "menuDestination_Click");
+            Earth.Call(form, "menuGetDirectionsOnMap_Click");
+            Assert.Equal(new double[] { 47.602727, -122.3321 }, new double[] { Earth.Map(form).Directions.WaypointLatitudes[8], Earth.Map(form).Directions.WaypointLongitudes[0] });
+            form.Close();
+        }
     }
 
     [Fact]
