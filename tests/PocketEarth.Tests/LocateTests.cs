@@ -87,6 +87,37 @@ public class LocateTests
         Assert.Null(GpsFix.GetFix("$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*00"));
         Assert.Null(GpsFix.GetFix("$GPRMC,123519,A,4807.038,N,01131.000,E,022.4,084.4,230394,003.1,W*6A"));
         Assert.Null(GpsFix.GetFix("31.000,E,1,08,0.9,545.4,M,46.9,M,,*47"));
+
+        // a sentence split between two reads of the port is joined again
+        TextAccumulator accumulator = new TextAccumulator();
+        byte[] first = System.Text.Encoding.ASCII.GetBytes("$GPGGA,123519.50,4807.038,N,011");
+        byte[] second = System.Text.Encoding.ASCII.GetBytes("31.000,E,1,08,0.9,545.4,M,46.9,M,,*6C\r\n");
+        accumulator.AccumulateBytes(first, (uint)first.Length);
+        Assert.Null(accumulator.ReadLine());
+        accumulator.AccumulateBytes(second, (uint)second.Length);
+        Assert.Equal(48.1173, GpsFix.GetFix(accumulator.ReadLine()).Latitude, 4);
+    }
+
+    [Fact]
+    public void CourseSpeedAndBearingBetweenFixes()
+    {
+        double course, kph;
+        Assert.True(GpsFix.GetCourseAndSpeed("$GPVTG,054.7,T,034.4,M,005.5,N,010.2,K*48", out course, out kph));
+        Assert.Equal(new double[] { 54.7, 10.2 }, new double[] { course, kph });
+        Assert.True(GpsFix.GetCourseAndSpeed("$GPVTG,054.7,T,034.4,M,005.5,N,010.2,K,A*25", out course, out kph));
+
+        // at 60 degrees north a degree of longitude is half as long; due west is 270
+        GpsFix from = GpsFix.GetFix("$GPGGA,120000,6000.000,N,01000.000,E,1,08,0.9,0.0,M,0.0,M,,");
+        GpsFix west = GpsFix.GetFix("$GPGGA,130000,6000.000,N,00900.000,E,1,08,0.9,0.0,M,0.0,M,,");
+        GpsFix south = GpsFix.GetFix("$GPGGA,120000,5900.000,N,01000.000,E,1,08,0.9,0.0,M,0.0,M,,");
+        double distance, horizontal, heading;
+        int elevation;
+        GpsFix.ComputePolarVector(from, west, out distance, out horizontal, out heading, out elevation);
+        Assert.Equal(GpsFix.MetersPerDegree / 2, distance, 0);
+        Assert.Equal(270, heading, 6);
+        GpsFix.ComputePolarVector(from, south, out distance, out horizontal, out heading, out elevation);
+        Assert.Equal(180, heading, 6);
+        Assert.Equal(GpsFix.KmPerDegree / 2, GpsFix.ComputeSpeed(from, west), 1);
     }
 
     [Fact]

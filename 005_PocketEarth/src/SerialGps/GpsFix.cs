@@ -8,7 +8,8 @@ namespace PocketEarth.SerialGps
 	public class GpsFix
 	{
 		/// <summary>
-		/// The distance spanned by one degree of arc, used by ComputePolarVector for both axes.
+		/// The distance spanned by one degree of arc, used by ComputePolarVector for both axes; a
+		/// degree of longitude is shorter by the cosine of the latitude.
 		/// </summary>
 		public const double MilesPerDegree = 69.09758508645551;
 		public const double MetersPerDegree = 111201.9079615667;
@@ -115,9 +116,9 @@ namespace PocketEarth.SerialGps
 
 		public static bool GetCourseAndSpeed(string line, out double course, out double kph) {
 			string[] parts = line.Split(NmeaColumnDelimiters);
-			// A VTG sentence splits into 11 fields. Field 1 holds the course in degrees and field
-			// 7 the speed in km/h, and both must be non-empty.
-			if (11 == parts.Length && "$GPVTG" == parts[0] && parts[1].Length != 0
+			// A VTG sentence splits into 9 fields, or 10 with the mode of NMEA 2.3. Field 1 holds
+			// the course in degrees and field 7 the speed in km/h, and both must be non-empty.
+			if ((9 == parts.Length || 10 == parts.Length) && "$GPVTG" == parts[0] && parts[1].Length != 0
 				&& parts[7].Length != 0)
 			{
 				course = Utility.ParseDouble(parts[1]);
@@ -141,14 +142,16 @@ namespace PocketEarth.SerialGps
 		public static void ComputePolarVector(GpsFix pos1, GpsFix pos2, out double Dist, 
 			out double HDist, out double Heading, out int Elevation)
 		{
-			double dblH = MetersPerDegree * (pos1.m_longitude - pos2.m_longitude);
+			double dblH = MetersPerDegree * (pos1.m_longitude - pos2.m_longitude)
+				* Math.Cos((pos1.m_latitude + pos2.m_latitude) / 2 * Math.PI / 180);
 			double dblV = MetersPerDegree * (pos1.m_latitude - pos2.m_latitude);
 			HDist = Math.Sqrt(Math.Pow(dblH, 2) + Math.Pow(dblV, 2));
 			Dist = Math.Sqrt(Math.Pow(dblH, 2) + Math.Pow(dblV, 2) + 
 				Math.Pow(pos1.m_altitude - pos2.m_altitude, 2));
-			// Atan gives -90..90 degrees, so the quadrant of the heading is lost. When dblH is
-			// zero the division gives an infinity or NaN.
-			Heading = 90 * Math.Atan(dblV/dblH) / (Math.PI/2);
+			// The compass bearing from pos1 to pos2: 0 is north, 90 east, up to 360.
+			Heading = 90 * Math.Atan2(-dblH, -dblV) / (Math.PI/2);
+			if (Heading < 0)
+				Heading += 360;
 			Elevation = (int)(90 * Math.Acos(HDist/Dist) / (Math.PI/2));
 			if (pos1.m_altitude > pos2.m_altitude)
 				Elevation = Elevation * -1;
@@ -159,7 +162,7 @@ namespace PocketEarth.SerialGps
 			// Use Pythagoras to calculate distances. No corrections for elevation
 			// compensation.
 			double dist = Math.Sqrt( Math.Pow((p2.m_latitude-p1.m_latitude)*KmPerDegree,2)
-				+ Math.Pow((p2.m_longitude-p1.m_longitude)*KmPerDegree,2)
+				+ Math.Pow((p2.m_longitude-p1.m_longitude)*KmPerDegree*Math.Cos((p1.m_latitude+p2.m_latitude)/2*Math.PI/180),2)
 				+ Math.Pow((p2.m_altitude-p1.m_altitude)/1000.0,2) ) ;
 
 			// Time is in hours, so the result is km/h. Two fixes with the same timestamp give a

@@ -7,6 +7,10 @@ namespace PocketEarth.SerialGps
 	public class TextAccumulator
 	{
         ArrayList lines = new ArrayList();
+        /// <summary>
+        /// Text after the last CR so far: the start of a line whose end comes with later bytes.
+        /// </summary>
+        string partial = "";
 		
 		public TextAccumulator()
 		{
@@ -25,10 +29,15 @@ namespace PocketEarth.SerialGps
 				{
 					int length = index - start;
 					index ++;
-					string line = System.Text.Encoding.UTF8.GetString(bytes, start, length);
+					string line = partial + System.Text.Encoding.UTF8.GetString(bytes, start, length);
+					partial = "";
 					lines.Add(line);
 					start = index+1;
 				}
+			}
+			if (start < count)
+			{
+				partial += System.Text.Encoding.UTF8.GetString(bytes, start, (int)count - start);
 			}
 		}
 
