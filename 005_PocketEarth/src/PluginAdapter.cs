@@ -152,9 +152,10 @@ namespace PocketEarth
         /// <returns></returns>
         public bool Init()
         {
-            bool ret = true;
             InitQueue();
             InitNamedEvent();
+            // InitQueue leaves both queues closed when either fails to open.
+            bool ret = (m_QueueRead != null);
             return ret;
         }
 
@@ -273,10 +274,10 @@ namespace PocketEarth
                 // For example, "size=240,320" gives width 240 and height 320.
                 Regex p = new Regex( @"size=(?<width>\S+),(?<height>\S+)");
                 Match m = p.Match(payload);
-                if (m.Success)
+                // A width or height that is not a number leaves the command unanswered.
+                int width, height;
+                if (m.Success && int.TryParse(m.Groups["width"].Value, out width) && int.TryParse(m.Groups["height"].Value, out height))
                 {
-                    int width = int.Parse(m.Groups["width"].Value);
-                    int height = int.Parse(m.Groups["height"].Value);
                     OnPluginSetSize(width, height);
                 }
             }
@@ -284,9 +285,9 @@ namespace PocketEarth
             {
                 Regex p = new Regex(@"get-gps-map,zoomlevel=(?<zoomlevel>\S+)");
                 Match m = p.Match(payload);
-                if (m.Success)
+                int zoomlevel;
+                if (m.Success && int.TryParse(m.Groups["zoomlevel"].Value, out zoomlevel))
                 {
-                    int zoomlevel = int.Parse(m.Groups["zoomlevel"].Value);
                     OnPluginGetGPSMap(zoomlevel);
                 }
             }
@@ -400,16 +401,19 @@ namespace PocketEarth
             if (m_paused && !noPause)
                 return;
 
-            if (strMsg != null && m_QueueWrite != null)
+            // The reader thread may close the queues and clear the field at any time; a queue
+            // closed meanwhile answers Disconnected.
+            P2PMsgQueue queueWrite = m_QueueWrite;
+            if (strMsg != null && queueWrite != null)
             {
                 P2PMsgQueue.Message Msg = new P2PMsgQueue.Message(Encoding.Unicode.GetBytes(strMsg));
 
                 // Wait 3 seconds to complete writing the message in the specified Queue.
-                lock (m_QueueWrite)
+                lock (queueWrite)
                 {
                     try
                     {
-                        P2PMsgQueue.ReadWriteResult res = m_QueueWrite.Send(ref Msg, MaxWriteTimeOut);
+                        P2PMsgQueue.ReadWriteResult res = queueWrite.Send(ref Msg, MaxWriteTimeOut);
                         switch (res)
                         {
                             case P2PMsgQueue.ReadWriteResult.OK: break;

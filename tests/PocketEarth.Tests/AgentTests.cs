@@ -61,6 +61,7 @@ public class AgentTests
         {
             FormPocketEarth form = InBackground(phone, "nofix");
             Assert.Equal("sent: get-gps-map\nanswer: gps=0\n", Output(Plugin("get-gps-map")).Replace("\r", ""));
+            Assert.Equal("sent: size=wide,100\nsent: get-gps-map\nanswer: gps=0\n", Output(Plugin("size=wide,100", "get-gps-map")).Replace("\r", ""));
             Earth.Call(form, "FormPocketEarth_Activate");
             Assert.Equal("sent: size=100,100\nsent: get-gps-map\n", Output(Plugin("size=100,100", "get-gps-map")).Replace("\r", ""));
             Process plugin = Plugin("inactive");
