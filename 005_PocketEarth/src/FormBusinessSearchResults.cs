@@ -208,10 +208,13 @@ namespace PocketEarth
 			// Expects the address as "street, city, state zip". The text after the second comma
 			// starts with a space, so the split gives an empty first element, then state and zip.
 			// For example " IL 62701" splits into "", "IL" and "62701". The zip is stored only
-			// when present.
+			// when present. An address with no street, such as "Springfield, IL 62701", gets an
+			// empty street in front, so its parts are still city, state and zip.
 			using (OutlookSession session = new OutlookSession()) {
 				Contact bus = new Contact();
 				string[] fields = SearchResult.Address.Split(',');
+				if (fields.Length == 2)
+					fields = ("," + SearchResult.Address).Split(',');
 				string[] stateZip = fields[2].Split(' ');
 
 				bus.BusinessAddressStreet = fields[0];

@@ -95,11 +95,11 @@ namespace PocketEarth
 
 		private void menuDone_Click(object sender, System.EventArgs e)
 		{
-			IntPtr regKey = FormPocketEarth.OpenRegistryKey();
-
-			// Empty or non-numeric text throws FormatException here, before any setting is
-			// written.
+			// Empty or non-numeric text throws FormatException here, before the key is opened and
+			// any setting is written.
 			int cacheSize = Convert.ToInt32(txtCachedFileSize.Text);
+
+			IntPtr regKey = FormPocketEarth.OpenRegistryKey();
 
 			// Zero keeps the previously saved size rather than storing it.
 			if (cacheSize != 0)

@@ -1133,8 +1133,9 @@ namespace PocketEarth
 			CreateProcess("iexplore.exe", url, IntPtr.Zero, IntPtr.Zero, 
 				0, 0, IntPtr.Zero, IntPtr.Zero, StartupInfo, pInfo);
 
-			// Close the handle to the process.
+			// Close the handles to the process and its first thread.
 			CloseHandle(pInfo.hProcess);
+			CloseHandle(pInfo.hThread);
 		}
 
 		private void FormPocketEarth_Closing(object sender, System.ComponentModel.CancelEventArgs e)

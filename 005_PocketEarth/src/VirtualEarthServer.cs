@@ -35,9 +35,8 @@ namespace PocketEarth
 		    
 			try
 			{
-				Stream requestStream = searchRequest.GetRequestStream();
-				requestStream.Write(buffer, 0, buffer.Length);
-				requestStream.Close();
+				using (Stream requestStream = searchRequest.GetRequestStream())
+					requestStream.Write(buffer, 0, buffer.Length);
 				
 				retVal = GetWebRequestResults(searchRequest);
 			}
@@ -65,15 +64,20 @@ namespace PocketEarth
 			char []chars = new char[4096];
 
 			// Reads in 4096-char chunks until Read returns 0.
-			int read = readStream.Read(chars, 0, 4096);
-			while (read > 0)
+			try
 			{
-				sb.Append(chars, 0, read);    
-				read = readStream.Read(chars, 0, 4096);    
+				int read = readStream.Read(chars, 0, 4096);
+				while (read > 0)
+				{
+					sb.Append(chars, 0, read);    
+					read = readStream.Read(chars, 0, 4096);    
+				}
 			}
-
-			// Closing the response releases the connection.
-			searchResponse.Close();	
+			finally
+			{
+				// Closing the response releases the connection, also when a read fails.
+				searchResponse.Close();	
+			}
 			return sb.ToString();
 		}
 	}

@@ -131,6 +131,17 @@ public class FindTests
             Assert.Contains("BusinessAddressCity=Redmond", contact);
             Assert.Contains("BusinessAddressState=WA", contact);
             Assert.Contains("BusinessAddressPostalCode=98052", contact);
+
+            // a business known by its city and state alone
+            NumberedPushPin pin = new NumberedPushPin(1, "Lake Cafe", System.Drawing.Color.Red, 47.68, -122.21, true);
+            pin.Address = "Kirkland, WA 98033";
+            FormBusinessSearchResults one = new FormBusinessSearchResults(new NumberedPushPin[] { pin });
+            one.Show();
+            Assert.Contains("Lake Cafe has been added to Contacts.", Earth.Answers(delegate { Earth.Call(one, "menuAddToContacts_Click"); }, Earth.Ok));
+            contact = File.ReadAllText(Path.Combine(phone.Folder, "contacts.txt"));
+            Assert.Contains("BusinessAddressCity=Kirkland", contact);
+            Assert.Contains("BusinessAddressPostalCode=98033", contact);
+            one.Close();
             form.Close();
         }
     }

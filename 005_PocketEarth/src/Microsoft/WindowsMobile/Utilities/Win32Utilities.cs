@@ -86,7 +86,7 @@ namespace Microsoft.WindowsMobile.Utilities
 
             // The bytes must hold a little-endian FILETIME of at most eight bytes, or MakeLong
             // throws.
-            return DateTime.FromFileTime(MakeLong(time));
+            return DateTime.SpecifyKind(DateTime.FromFileTimeUtc(MakeLong(time)), DateTimeKind.Local);
         }
 
         /// <summary>
