@@ -424,13 +424,13 @@ namespace SolriLia.PocketPicture
                         }
                     }
 
-                    int ccc = w[i];
-                    S1 += ccc * w1[i];
-                    S2 += ccc * w2[i];
-                    SA += ccc * wA[i];
-                    SB += ccc * wB[i];
-                    SG += ccc * wG[i];
-                    SR += ccc * wR[i];
+                    int columnWeight = w[i];
+                    S1 += columnWeight * w1[i];
+                    S2 += columnWeight * w2[i];
+                    SA += columnWeight * wA[i];
+                    SB += columnWeight * wB[i];
+                    SG += columnWeight * wG[i];
+                    SR += columnWeight * wR[i];
                 }
             }
 
@@ -523,13 +523,13 @@ namespace SolriLia.PocketPicture
                         }
                     }
 
-                    int xcc = w[i];
-                    S1 += xcc * w1[i];
-                    S2 += xcc * w2[i];
-                    SA += xcc * wA[i];
-                    SB += xcc * wB[i];
-                    SG += xcc * wG[i];
-                    SR += xcc * wR[i];
+                    int columnWeight = w[i];
+                    S1 += columnWeight * w1[i];
+                    S2 += columnWeight * w2[i];
+                    SA += columnWeight * wA[i];
+                    SB += columnWeight * wB[i];
+                    SG += columnWeight * wG[i];
+                    SR += columnWeight * wR[i];
                 }
 
                 S2 >>= 8;

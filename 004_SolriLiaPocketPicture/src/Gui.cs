@@ -30,7 +30,7 @@ namespace SolriLia.PocketPicture
             // Percent zoom that fits the whole bitmap inside the scroll box, by the tighter of the
             // two axes; the minus one keeps a pixel of slack. Example: box 239x300, bitmap 480x320
             // gives min(238*100/480, 299*100/320) = min(49, 93) = 49.
-            int zoomFactor = Math.Min((Form.ScrollBox.Width - 1) * 100 / Form.BitmapZoomer.Bitmap.Width, (Form.ScrollBox.Height - 1) * 100 / Form.BitmapZoomer.Bitmap.Height);
+            int zoomFactor = Math.Min((Form.ScrollBox.Width - 1) * BitmapZoomer.ZoomFactorUnit / Form.BitmapZoomer.Bitmap.Width, (Form.ScrollBox.Height - 1) * BitmapZoomer.ZoomFactorUnit / Form.BitmapZoomer.Bitmap.Height);
             // Integer division yields 0 when the bitmap is over a hundred times the box size; the
             // zoom is held at 1 percent or more.
             if (zoomFactor < 1)
@@ -678,7 +678,7 @@ namespace SolriLia.PocketPicture
                 + "Part of this software available under MIT License, see license text at installation folder.\r\n";
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void menuItem2_Click(object sender, EventArgs e)
         {
             // Copies only the selection when there is one, else the whole text.
             if (this.TextBox.SelectionLength > 0)
@@ -747,7 +747,7 @@ namespace SolriLia.PocketPicture
             // menuItem2
             // 
             this.menuItem2.Text = "Copy to clipboard";
-            this.menuItem2.Click += new System.EventHandler(this.button2_Click);
+            this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
             // 
             // AboutDialog
             // 

@@ -179,7 +179,7 @@ namespace SolriLia.PocketPicture
                 this.bmp = null;
             }
 
-            byte vmax = 230;
+            byte vmax = maxValue;
             this.bmp = new Bitmap(this.maxWidth, this.maxHeight, PixelFormat.Format32bppRgb);
 
             // The bitmap is locked as ColorBgra pixels, and rows are advanced by Stride rather
@@ -193,7 +193,7 @@ namespace SolriLia.PocketPicture
                 // because s steps past 230 before it could wrap. Each row fills six 30-pixel hue
                 // sectors: red-yellow, yellow-green, green-cyan, cyan-blue, blue-magenta and
                 // magenta-red.
-                for (byte s = 0; s <= maxValue; s += (byte)this.divSaturation)
+                for (byte s = 0; s <= maxValue; s += this.divSaturation)
                 {
                     // svalue is how far the row sits below full saturation. The varying channel in
                     // each sector ramps between 230-svalue and 230, and the minimum channel is s.
@@ -259,7 +259,7 @@ namespace SolriLia.PocketPicture
                 for (int c = 0; c < this.divSector; c++)
                 {
                     ColorBgra* ptr = (ColorBgra*)bmpPtr;
-                    for (byte s = 0; s <= maxValue; s += (byte)this.divSaturation)
+                    for (byte s = 0; s <= maxValue; s += this.divSaturation)
                     {
                         byte svalue = (byte)(vmax - s);
 
@@ -272,7 +272,7 @@ namespace SolriLia.PocketPicture
                 for (int c = 0; c < this.divSector; c++)
                 {
                     ColorBgra* ptr = (ColorBgra*)bmpPtr;
-                    for (byte s = 0; s <= maxValue; s += (byte)this.divSaturation)
+                    for (byte s = 0; s <= maxValue; s += this.divSaturation)
                     {
                         byte svalue = (byte)(vmax - s);
 
@@ -285,7 +285,7 @@ namespace SolriLia.PocketPicture
                 for (int c = 0; c < this.divSector; c++)
                 {
                     ColorBgra* ptr = (ColorBgra*)bmpPtr;
-                    for (byte s = 0; s <= maxValue; s += (byte)this.divSaturation)
+                    for (byte s = 0; s <= maxValue; s += this.divSaturation)
                     {
                         byte svalue = (byte)(vmax - s);
 
@@ -298,7 +298,7 @@ namespace SolriLia.PocketPicture
                 for (int c = 0; c < this.divSector; c++)
                 {
                     ColorBgra* ptr = (ColorBgra*)bmpPtr;
-                    for (byte s = 0; s <= maxValue; s += (byte)this.divSaturation)
+                    for (byte s = 0; s <= maxValue; s += this.divSaturation)
                     {
                         byte svalue = (byte)(vmax - s);
 
@@ -312,7 +312,7 @@ namespace SolriLia.PocketPicture
                 for (int c = 0; c < this.divSector; c++)
                 {
                     ColorBgra* ptr = (ColorBgra*)bmpPtr;
-                    for (byte s = 0; s <= maxValue; s += (byte)this.divSaturation)
+                    for (byte s = 0; s <= maxValue; s += this.divSaturation)
                     {
                         byte svalue = (byte)(vmax - s);
 
@@ -325,7 +325,7 @@ namespace SolriLia.PocketPicture
                 for (int c = 0; c < this.divSector; c++)
                 {
                     ColorBgra* ptr = (ColorBgra*)bmpPtr;
-                    for (byte s = 0; s <= maxValue; s += (byte)this.divSaturation)
+                    for (byte s = 0; s <= maxValue; s += this.divSaturation)
                     {
                         byte svalue = (byte)(vmax - s);
 

@@ -132,7 +132,7 @@ namespace SolriLia.PocketPicture
                 // bitmap must be at least 2 rows high, because max is a divisor.
                 for (int y = max; y >= 0; y--)
                 {
-                    ColorBgra color = ColorBgra.FromRgb((byte)(((int)this.bitmapRenderedForColor.R) * y / max), (byte)(((int)this.bitmapRenderedForColor.G) * y / max), (byte)(((int)this.bitmapRenderedForColor.B) * y / max));
+                    ColorBgra color = ColorBgra.FromRgb((byte)(this.bitmapRenderedForColor.R * y / max), (byte)(this.bitmapRenderedForColor.G * y / max), (byte)(this.bitmapRenderedForColor.B * y / max));
                     ColorBgra* ptr = (ColorBgra*)bmpPtr;
                     for (int x = 0; x < this.bmp.Width; x++)
                     {
@@ -162,7 +162,7 @@ namespace SolriLia.PocketPicture
                     // right. The leftmost pixel gets x = max, which is the full colour.
                     for (int x = max; x >= 0; x--)
                     {
-                        ColorBgra color = ColorBgra.FromRgb((byte)(((int)this.bitmapRenderedForColor.R) * x / max), (byte)(((int)this.bitmapRenderedForColor.G) * x / max), (byte)(((int)this.bitmapRenderedForColor.B) * x / max));
+                        ColorBgra color = ColorBgra.FromRgb((byte)(this.bitmapRenderedForColor.R * x / max), (byte)(this.bitmapRenderedForColor.G * x / max), (byte)(this.bitmapRenderedForColor.B * x / max));
                         *ptr = color;
                         ptr++;
                     }
@@ -211,13 +211,13 @@ namespace SolriLia.PocketPicture
                 // Value 255 puts the arrow at the top and 0 at the bottom, with a 1-pixel offset
                 // for the frame. The arrow is filled with the colour at that brightness.
                 int arrowPosY = ((255 - this.selectedValue) * this.bmp.Height) / 255 + 1 - rect.Top;
-                gr.FillPolygon(new SolidBrush(Color.FromArgb(((int)this.bitmapRenderedForColor.R) * this.selectedValue / 255, ((int)this.bitmapRenderedForColor.G) * this.selectedValue / 255, ((int)this.bitmapRenderedForColor.B) * this.selectedValue / 255)), new Point[] { new Point(4 + this.bmp.Width - rect.Left, arrowPosY), new Point(this.Width - 3 - rect.Left, arrowPosY - (this.Width - 3 - 4 - this.bmp.Width)), new Point(this.Width - 3 - rect.Left, arrowPosY + (this.Width - 3 - 4 - this.bmp.Width)) });
+                gr.FillPolygon(new SolidBrush(Color.FromArgb(this.bitmapRenderedForColor.R * this.selectedValue / 255, this.bitmapRenderedForColor.G * this.selectedValue / 255, this.bitmapRenderedForColor.B * this.selectedValue / 255)), new Point[] { new Point(4 + this.bmp.Width - rect.Left, arrowPosY), new Point(this.Width - 3 - rect.Left, arrowPosY - (this.Width - 3 - 4 - this.bmp.Width)), new Point(this.Width - 3 - rect.Left, arrowPosY + (this.Width - 3 - 4 - this.bmp.Width)) });
                 gr.DrawPolygon(new Pen(Color.Gray), new Point[] { new Point(4 + this.bmp.Width - rect.Left, arrowPosY), new Point(this.Width - 3 - rect.Left, arrowPosY - (this.Width - 3 - 4 - this.bmp.Width)), new Point(this.Width - 3 - rect.Left, arrowPosY + (this.Width - 3 - 4 - this.bmp.Width)) });
             }
             else
             {
                 int arrowPosX = ((255 - this.selectedValue) * this.bmp.Width) / 255 + 1 - rect.Left;
-                gr.FillPolygon(new SolidBrush(Color.FromArgb(((int)this.bitmapRenderedForColor.R) * this.selectedValue / 255, ((int)this.bitmapRenderedForColor.G) * this.selectedValue / 255, ((int)this.bitmapRenderedForColor.B) * this.selectedValue / 255)), new Point[] { new Point(arrowPosX, 4 + this.bmp.Height - rect.Top), new Point(arrowPosX - (this.Height - 3 - 4 - this.bmp.Height), this.Height - 3 - rect.Top), new Point(arrowPosX + (this.Height - 3 - 4 - this.bmp.Height), this.Height - 3 - rect.Top) });
+                gr.FillPolygon(new SolidBrush(Color.FromArgb(this.bitmapRenderedForColor.R * this.selectedValue / 255, this.bitmapRenderedForColor.G * this.selectedValue / 255, this.bitmapRenderedForColor.B * this.selectedValue / 255)), new Point[] { new Point(arrowPosX, 4 + this.bmp.Height - rect.Top), new Point(arrowPosX - (this.Height - 3 - 4 - this.bmp.Height), this.Height - 3 - rect.Top), new Point(arrowPosX + (this.Height - 3 - 4 - this.bmp.Height), this.Height - 3 - rect.Top) });
                 gr.DrawPolygon(new Pen(Color.Gray), new Point[] { new Point(arrowPosX, 4 + this.bmp.Height - rect.Top), new Point(arrowPosX - (this.Height - 3 - 4 - this.bmp.Height), this.Height - 3 - rect.Top), new Point(arrowPosX + (this.Height - 3 - 4 - this.bmp.Height), this.Height - 3 - rect.Top) }); 
             }
 

@@ -176,9 +176,9 @@ namespace SolriLia.PocketPicture
         public SetZoomAction(int zoomFactor)
         {
             // Whole multiples of 100 get names like "x2", other values like "50%".
-            if (zoomFactor/100*100 == zoomFactor)
+            if (zoomFactor / BitmapZoomer.ZoomFactorUnit * BitmapZoomer.ZoomFactorUnit == zoomFactor)
             {
-                Name = "x" + (zoomFactor / 100).ToString();
+                Name = "x" + (zoomFactor / BitmapZoomer.ZoomFactorUnit).ToString();
             }
             else
             {

@@ -249,7 +249,7 @@ public class PocketPictureTests
         AboutDialog about = new AboutDialog();
         Assert.StartsWith("PocketPicture 1.0.0.0", about.TextBox.Text);
         Assert.Contains("Copyright", about.TextBox.Text);
-        typeof(AboutDialog).GetMethod("button2_Click", BindingFlags.Instance | BindingFlags.NonPublic)
+        typeof(AboutDialog).GetMethod("menuItem2_Click", BindingFlags.Instance | BindingFlags.NonPublic)
             .Invoke(about, new object[] { null, EventArgs.Empty });
         Assert.Equal(about.TextBox.Text, Clipboard.GetText());
         about.Dispose();
