@@ -100,7 +100,7 @@ class ScreenManipulator {
     parent.WindowState = FormWindowState.Maximized;
     // Finds the native window by its caption, so the form's Text must be unique and must not
     // change while locked. If nothing matches, only maximizing takes effect.
-    IntPtr hWnd = FindWindow(null, parent.Text.ToString());
+    IntPtr hWnd = FindWindow(null, parent.Text);
     if (hWnd.ToInt32() != 0) {
       // hide taskbar, SIP button and start icon
       SHFullScreen(hWnd, SHFS_HIDETASKBAR);
@@ -117,7 +117,7 @@ class ScreenManipulator {
   /// of FullscreenOn.
   /// </summary>
   public static void FullscreenOff(Form parent) {
-    IntPtr hWnd = FindWindow(null, parent.Text.ToString());
+    IntPtr hWnd = FindWindow(null, parent.Text);
     if (hWnd.ToInt32() != 0) {
       // restore taskbar, SIP button and start icon
       SHFullScreen(hWnd, SHFS_SHOWTASKBAR);
@@ -131,7 +131,7 @@ class ScreenManipulator {
   /// Determines whether the given Form has the focus.
   /// </summary>
   public static bool isForegroundWindow(Form parent) {
-      IntPtr hWnd = FindWindow(null, parent.Text.ToString());
+      IntPtr hWnd = FindWindow(null, parent.Text);
       IntPtr hFore = GetForegroundWindow();
       // Returns true not only when the windows match but also when either lookup fails. A zero
       // handle therefore counts as having focus.
