@@ -100,7 +100,7 @@ class RegistryKey
 	{
 		// The current value is passed in so it survives when the registry value is missing or of
 		// another type.
-		UInt32 temp = (UInt32)value;
+		UInt32 temp = value;
 		LoadValue(name, ref temp);
 		// Only the low byte is kept; 300 becomes 44.
 		value = (byte)temp;
@@ -150,8 +150,8 @@ class ScreenManipulator
 		// state.
 		byte[] b = new byte[12];
 		BitConverter.GetBytes((UInt32)12).CopyTo(b, 0);
-		BitConverter.GetBytes((UInt32)VideoPowerOn).CopyTo(b, 4);
-		BitConverter.GetBytes((UInt32)VideoPowerOff).CopyTo(b, 8);
+		BitConverter.GetBytes(VideoPowerOn).CopyTo(b, 4);
+		BitConverter.GetBytes(VideoPowerOff).CopyTo(b, 8);
 		IntPtr hdc;
 		hdc = GetDC(IntPtr.Zero);
 		// The escape is sent to the screen device context, which is released again right after.
@@ -163,8 +163,8 @@ class ScreenManipulator
 	{
 		byte[] b = new byte[12];
 		BitConverter.GetBytes((UInt32)12).CopyTo(b, 0);
-		BitConverter.GetBytes((UInt32)VideoPowerOn).CopyTo(b, 4);
-		BitConverter.GetBytes((UInt32)VideoPowerOn).CopyTo(b, 8);
+		BitConverter.GetBytes(VideoPowerOn).CopyTo(b, 4);
+		BitConverter.GetBytes(VideoPowerOn).CopyTo(b, 8);
 		IntPtr hdc;
 		hdc = GetDC(IntPtr.Zero);
 		ExtEscape(hdc,	SETPOWERMANAGEMENT,	12, b, 0, IntPtr.Zero);
@@ -202,7 +202,7 @@ class ScreenManipulator
 
 		// The window is looked up by its caption, so another window with the same caption may be
 		// picked instead.
-		IntPtr hwnd = FindWindow(null, parent.Text.ToString());
+		IntPtr hwnd = FindWindow(null, parent.Text);
 
 		if(hwnd.ToInt32() != 0) {
 			// Each flag is sent in its own call.
@@ -217,7 +217,7 @@ class ScreenManipulator
 
 	public static void FullscreenOff(Form parent)
 	{
-		IntPtr hwnd = FindWindow(null, parent.Text.ToString());
+		IntPtr hwnd = FindWindow(null, parent.Text);
 
 		if(hwnd.ToInt32() != 0) {
 			SHFullScreen(hwnd, SHFS_SHOWTASKBAR);
