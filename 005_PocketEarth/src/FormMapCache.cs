@@ -71,13 +71,13 @@ namespace PocketEarth
             this.Controls.Add(this.lblStorageLocation);
             this.Menu = this.mainMenu1;
             this.Text = " ";
-            this.Load += new System.EventHandler(this.FormOptions_Load);
+            this.Load += new System.EventHandler(this.FormMapCache_Load);
 
 		}
 
 		#endregion
 
-		private void FormOptions_Load(object sender, System.EventArgs e)
+		private void FormMapCache_Load(object sender, System.EventArgs e)
 		{
 			IntPtr regKey = FormPocketEarth.OpenRegistryKey();
 

@@ -421,7 +421,7 @@ namespace PocketEarth
 			// menuMapCache
 			// 
 			this.menuMapCache.Text = "Map Cache";
-			this.menuMapCache.Click += new System.EventHandler(this.menuOptions_Click);
+			this.menuMapCache.Click += new System.EventHandler(this.menuMapCache_Click);
 			// 
 			// menuGpsOptions
 			// 
@@ -1053,7 +1053,7 @@ namespace PocketEarth
 			}
 		}
 
-		private void menuOptions_Click(object sender, System.EventArgs e)
+		private void menuMapCache_Click(object sender, System.EventArgs e)
 		{
 			using (FormMapCache cacheForm = new FormMapCache(this))
 			{

@@ -128,7 +128,7 @@ public class MapTests
         using (Phone phone = new Phone())
         {
             FormPocketEarth form = Earth.Open(phone);
-            Phone.Answer(delegate { Earth.Call(form, "menuOptions_Click"); }, delegate(Form dialog)
+            Phone.Answer(delegate { Earth.Call(form, "menuMapCache_Click"); }, delegate(Form dialog)
             {
                 Earth.Control<TextBox>(dialog, "txtCachedFileSize").Text = "2";
                 Earth.Control<ComboBox>(dialog, "cmbStorageLocation").SelectedIndex = 1;

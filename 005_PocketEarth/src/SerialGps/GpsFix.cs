@@ -151,7 +151,7 @@ namespace PocketEarth.SerialGps
 			// The compass bearing from pos1 to pos2: 0 is north, 90 east, up to 360.
 			Heading = 90 * Math.Atan2(-dblH, -dblV) / (Math.PI/2);
 			if (Heading < 0)
-				Heading += 360;
+				Heading += DegreesInACircle;
 			Elevation = (int)(90 * Math.Acos(HDist/Dist) / (Math.PI/2));
 			if (pos1.m_altitude > pos2.m_altitude)
 				Elevation = Elevation * -1;
@@ -163,7 +163,7 @@ namespace PocketEarth.SerialGps
 			// compensation.
 			double dist = Math.Sqrt( Math.Pow((p2.m_latitude-p1.m_latitude)*KmPerDegree,2)
 				+ Math.Pow((p2.m_longitude-p1.m_longitude)*KmPerDegree*Math.Cos((p1.m_latitude+p2.m_latitude)/2*Math.PI/180),2)
-				+ Math.Pow((p2.m_altitude-p1.m_altitude)/1000.0,2) ) ;
+				+ Math.Pow((p2.m_altitude-p1.m_altitude)/MetersPerKm,2) ) ;
 
 			// Time is in hours, so the result is km/h. Two fixes with the same timestamp give a
 			// zero divisor.
